@@ -1037,13 +1037,13 @@ namespace JSFFileViewer
             Dictionary<UInt32, bool> _dictMessageFilterSource = new Dictionary<UInt32, bool>();
             List<KeyValuePair<UInt32, Tuple<int, UInt32> >> pitchKeyValue = new List<KeyValuePair<UInt32, Tuple<int, UInt32> >>();
 
-           List<MessageHeaderDescriptor> listHeaderDescriptorsSS = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (messageID.Contains((Int32)definition.MessageId)); });
+           List<MessageHeaderDescriptor> listHeaderDescriptorsSrc = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (messageID.Contains((Int32)definition.MessageId)); });
 
-            if (listHeaderDescriptorsSS.Count > 0)
+            if (listHeaderDescriptorsSrc.Count > 0)
             {
                 byte[] headerBufferSonar = JSFUtils.CreateBufferSonarMessageHeader();
                
-                foreach (MessageHeaderDescriptor pitchRollDataHeaderDescriptor in listHeaderDescriptorsSS)
+                foreach (MessageHeaderDescriptor pitchRollDataHeaderDescriptor in listHeaderDescriptorsSrc)
                 {
                     SonarMessageHeader sonarMessageHeader;
                     byte[] sonarMessageBlock;

@@ -5,8 +5,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Documents;
 
-using JSF.DataProcessing;
-
 namespace JSFFileViewer
 {
 	[ValueConversion(typeof(object), typeof(FlowDocument))]

@@ -1,6 +1,3 @@
-using JSF.DataProcessing;
-using JSF.SystemMessages;
-
 namespace JSFFileViewer
 {
 	public class ChannelColorMapItem : ViewModelBase

@@ -8,14 +8,7 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Threading;
-using PAI.Log;
-using JSF.Utils;
-using JSF.Data.Sensor.Bathy;
 using Microsoft.Win32;
-
-using InstrumentConfig = JSF.Utils.ConfigData.ConfigDataCollection.InstrumentConfigurationData.Instrument;
-using InstrumentDef = JSF.Data.Sensor.JSF.Def;
-using InstrumentType = JSF.Data.Sensor.Bathy.Def.Type;
 
 #pragma warning disable CS0169
 #pragma warning disable CS0649

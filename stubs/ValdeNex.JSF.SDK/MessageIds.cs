@@ -1,0 +1,62 @@
+// Stand-in for the maker's JSF SDK (ValdeNex.JSF.SDK), which cannot be had here:
+// the JSF message ids that the viewer names.
+namespace ValdeNex.JSF.SDK.Core
+{
+    /// <summary>
+    /// Names of the JSF messages
+    /// </summary>
+    public enum SonarMessageId
+    {
+        SONAR_MESSAGE_STATUS = 40,
+        SONAR_MESSAGE_SAMPLES = 80,
+        SONAR_MESSAGE_SAS_DATA = 86,
+        SONAR_MESSAGE_FILE_TIMESTAMP = 426,
+        SONAR_MESSAGE_PING_COMPLETED = 1002,
+        SONAR_MESSAGE_PING_COMPLETED_METADATA = 1022,
+        DEVICE_MESSAGE_NMEA_STRING = 2002,
+        DEVICE_MESSAGE_PITCH_ROLL = 2020,
+        DEVICE_MESSAGE_PRESSURE = 2060,
+        DEVICE_MESSAGE_REFLECTION_COEFFICIENT = 2071,
+        DEVICE_MESSAGE_DOPPLER_VELOCITY_LOG = 2080,
+        DEVICE_MESSAGE_ET_DOPPLER_VELOCITY_LOG = 2081,
+        DEVICE_MESSAGE_SITUATION = 2090,
+        DEVICE_MESSAGE_COMPOSITE_SITUATION = 2091,
+        DEVICE_MESSAGE_SITUATION_LIST = 2092,
+        DEVICE_MESSAGE_CABLE_COUNTER = 2100,
+        BATHYMETRIC_MESSAGE_DATA = 3000,
+        BATHYMETRIC_MESSAGE_ATTITUDE = 3001,
+        BATHYMETRIC_MESSAGE_PRESSURE = 3002,
+        BATHYMETRIC_MESSAGE_ALTITUDE = 3003,
+        BATHYMETRIC_MESSAGE_POSITION = 3004,
+        BATHYMETRIC_MESSAGE_STATUS = 3005,
+        BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY = 3006,
+        BATHYMETRIC_MESSAGE_ATTITUDE_QUALITY = 3007,
+        DISCOVER_MESSAGE_EVENT_MARK = 9004,
+        MULTIBEAM_MESSAGE_BEAM_DATA = 11000,
+        MULTIBEAM_MESSAGE_PHASED_ARRAY_DATA = 11001,
+        MULTIBEAM_MESSAGE_SENSOR_PORT_CONFIGURATION = 11002,
+        MULTIBEAM_MESSAGE_SENSOR_DRIVER = 11003,
+        MULTIBEAM_MESSAGE_TRIGGER_LINE_CONFIGURATION = 11004,
+        MULTIBEAM_MESSAGE_VERSION_ITEM = 11005,
+        MULTIBEAM_MESSAGE_BEAM_DATA_SNIPPETS = 11006,
+        MULTIBEAM_MESSAGE_ARRAY_INFORMATION = 11007
+    }
+}
+
+namespace ValdeNex.JSF.SDK.Core.Messages.Common
+{
+    /// <summary>
+    /// Ids of the JSF messages whose fields carry units
+    /// </summary>
+    public enum JSFMessageID
+    {
+        Device = 80,
+        NMEAString = 2002,
+        DVLVelocity = 2081,
+        ChirpTxPulse = 3000,
+        Orientation = 3001,
+        HydrophoneData = 3002,
+        Altitude = 3003,
+        Navigation = 3004
+    }
+}
