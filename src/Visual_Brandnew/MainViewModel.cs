@@ -594,7 +594,7 @@ namespace JSFFileViewer
                 //Skip the first 8 bytes than can start reading into the array of remaining bytes
                 TriggerLineConfiguration trigLine = (TriggerLineConfiguration)JSFUtils.GetJSFObject(typeof(TriggerLineConfiguration), aData.Skip(size).ToArray());
                 DumpObject(stbr, "Line " + i.ToString(), trigLine);
-                size += Marshal.SizeOf(typeof(SensorPortConfiguration));
+                size += Marshal.SizeOf(typeof(TriggerLineConfiguration));
             }
         }
 

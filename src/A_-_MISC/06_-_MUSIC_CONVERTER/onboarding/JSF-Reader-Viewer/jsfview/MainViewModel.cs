@@ -212,6 +212,29 @@ namespace JSFFileViewer
             {
                 AddLogRecord("Warning: Filename has been changed since last load. Please load file again.");
             }
+            if (SelectedMessageHeader.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_DATA && _bitmapGraphicalMessageData != null)
+            {
+                // Beam angle against time, one dot per charted sample
+                int bathyWidth = _bitmapGraphicalMessageData.PixelWidth;
+                int bathyHeight = _bitmapGraphicalMessageData.PixelHeight;
+                byte[] bathyPixels = new byte[bathyWidth * bathyHeight * 4];
+                if (_listBathyChartValues.Count > 0)
+                {
+                    double timeMin = _listBathyChartValues.Min(v => v.Item1);
+                    double timeRange = _listBathyChartValues.Max(v => v.Item1) - timeMin;
+                    double angleMin = _listBathyChartValues.Min(v => v.Item2);
+                    double angleRange = _listBathyChartValues.Max(v => v.Item2) - angleMin;
+                    foreach (var value in _listBathyChartValues)
+                    {
+                        int x = timeRange < 1e-06 ? 0 : (int)((bathyWidth - 1) * (value.Item1 - timeMin) / timeRange);
+                        int y = (bathyHeight - 1) - (angleRange < 1e-06 ? 0 : (int)((bathyHeight - 1) * (value.Item2 - angleMin) / angleRange));
+                        bathyPixels[4 * (x + y * bathyWidth)] = 127;
+                        bathyPixels[4 * (x + y * bathyWidth) + 3] = 255;
+                    }
+                }
+                _bitmapGraphicalMessageData.WritePixels(new Int32Rect(0, 0, bathyWidth, bathyHeight), bathyPixels, bathyWidth * 4, 0, 0);
+                return;
+            }
             if (SelectedMessageHeader.MessageId != (int)SonarMessageId.SONAR_MESSAGE_SAMPLES)
             {
                 return;
