@@ -12,7 +12,7 @@ namespace JSFFileViewer
             byte[] bytes = (byte[])value;
             if (bytes != null && bytes.Length == 4)
             {
-                return new SolidColorBrush(Color.FromArgb(bytes[3], bytes[0], bytes[1], bytes[2]));
+                return new SolidColorBrush(Color.FromArgb(bytes[3], bytes[2], bytes[1], bytes[0]));
             }
             return null;
         }
