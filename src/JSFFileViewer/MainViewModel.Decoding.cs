@@ -39,7 +39,7 @@ namespace JSFFileViewer
 
             DumpObject(stbr, messageId.ToString() + " " + name, aHeader);
 
-            if (messageId >= 2000 && messageId < 3000 && aData.Length >= devDataSize)
+            if (messageId >= 2000 && messageId < 3000)
             {
                 DumpObject(stbr, "DEVData", getObject(typeof(DEVData)));
                 DumpAllDeviceMessagesFlags(aData, stbr);
