@@ -89,12 +89,14 @@ namespace ValdeNex.JSF.SDK.Core
     /// Message 3004: position
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    // Doubles stand at multiples of 8: .NET's reflection faults reading a misaligned double field
     public struct PositionMessageType
     {
         public uint TimeSince1970;
         public uint Nanoseconds;
         public ushort flags;
         public short UTMZone;
+        public int Reserved;
         public double easting;
         public double northing;
         public double latitude;

@@ -87,13 +87,14 @@ namespace ValdeNex.JSF.SDK.Core
     /// Message 86: synthetic aperture sonar data header
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    // Doubles stand at multiples of 8: .NET's reflection faults reading a misaligned double field
     public struct SASData
     {
         public uint TimeSince1970;
         public uint MillisecondsToday;
-        public uint PingNumber;
         public double Latitude;
         public double Longitude;
+        public uint PingNumber;
         public float Heading;
         public float Pitch;
         public float Roll;

@@ -73,6 +73,19 @@ namespace JSFFileViewer.Tests
         }
 
         [Fact]
+        public void BathymetricPosition_ShowsFlagsAndUnits()
+        {
+            var position = new PositionMessageType { flags = 0x18, latitude = 41.5, longitude = -70.25 };
+            var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(3004, 0, 0, JsfFile.Bytes(position))));
+
+            string details = JsfFile.Select(vm, 0);
+
+            Assert.Contains("latitude : 41.5 °", details);
+            Assert.Contains("longitude : -70.25 °", details);
+            Assert.Contains("Valid Flags: 0x18\n\tLatitude in degrees\n\tLongitude in degrees\n", details);
+        }
+
+        [Fact]
         public void Status_ShowsFlagTexts_AlsoBehindAKongsbergHeader()
         {
             byte[] status = JsfFile.Bytes(new SonarMessageStatus { OverflowCount = 5, ServiceNeeded = 0x01, TemperatureStatus = 0x08, RuntimeAlerts = 0x02, Power48Volts = 48000 });
