@@ -27,7 +27,7 @@ namespace ValdeNex.JSF.SDK.Core
         public fixed short Reserved4[2];
         public float KP;
         public short Heave;
-        public fixed short Reserved5[5];
+        public fixed short Reserved5[15];
         public int GroupCoordX;
         public int GroupCoordY;
         public short CoordUnits;
@@ -80,7 +80,7 @@ namespace ValdeNex.JSF.SDK.Core
         public float Layback;
         public int Reserved10;
         public ushort CableOut;
-        public fixed byte Reserved11[22];
+        public fixed byte Reserved11[2];
     }
 
     /// <summary>

@@ -18,12 +18,18 @@ namespace JSFFileViewer.Tests
         [Fact]
         public void SonarData_ShowsTimeRangeValidityAndUnits()
         {
-            var sonar = new JSFData
-            {
-                TimeSince1970 = 1600000000, MillisecondsToday = 45123456, ValidityFlags = 0x0009, DataFormat = 0,
-                Samples = 4, SampleInterval = 20000, NMEAantennaeR = 150, CoordUnits = 1, GroupCoordX = 12000, GroupCoordY = -3000
-            };
-            var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(80, 20, 1, JsfFile.Bytes(sonar), new byte[] { 1, 0, 2, 0, 3, 0, 4, 0 })));
+            // The 240-byte sonar data header, written at the JSF format's byte offsets
+            byte[] sonar = new byte[240];
+            BitConverter.TryWriteBytes(sonar.AsSpan(0), 1600000000);
+            BitConverter.TryWriteBytes(sonar.AsSpan(30), (ushort)0x0009);
+            BitConverter.TryWriteBytes(sonar.AsSpan(36), (short)150);
+            BitConverter.TryWriteBytes(sonar.AsSpan(80), 12000);
+            BitConverter.TryWriteBytes(sonar.AsSpan(84), -3000);
+            BitConverter.TryWriteBytes(sonar.AsSpan(88), (short)1);
+            BitConverter.TryWriteBytes(sonar.AsSpan(114), (ushort)4);
+            BitConverter.TryWriteBytes(sonar.AsSpan(116), 20000u);
+            BitConverter.TryWriteBytes(sonar.AsSpan(200), 45123456u);
+            var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(80, 20, 1, sonar, new byte[] { 1, 0, 2, 0, 3, 0, 4, 0 })));
 
             string details = JsfFile.Select(vm, 0);
 
