@@ -20,15 +20,15 @@ namespace JSFFileViewer.Tests
         {
             // The 240-byte sonar data header, written at the JSF format's byte offsets
             byte[] sonar = new byte[240];
-            BitConverter.TryWriteBytes(sonar.AsSpan(0), 1600000000);
-            BitConverter.TryWriteBytes(sonar.AsSpan(30), (ushort)0x0009);
-            BitConverter.TryWriteBytes(sonar.AsSpan(36), (short)150);
-            BitConverter.TryWriteBytes(sonar.AsSpan(80), 12000);
-            BitConverter.TryWriteBytes(sonar.AsSpan(84), -3000);
-            BitConverter.TryWriteBytes(sonar.AsSpan(88), (short)1);
-            BitConverter.TryWriteBytes(sonar.AsSpan(114), (ushort)4);
-            BitConverter.TryWriteBytes(sonar.AsSpan(116), 20000u);
-            BitConverter.TryWriteBytes(sonar.AsSpan(200), 45123456u);
+            BitConverter.GetBytes(1600000000).CopyTo(sonar, 0);
+            BitConverter.GetBytes((ushort)0x0009).CopyTo(sonar, 30);
+            BitConverter.GetBytes((short)150).CopyTo(sonar, 36);
+            BitConverter.GetBytes(12000).CopyTo(sonar, 80);
+            BitConverter.GetBytes(-3000).CopyTo(sonar, 84);
+            BitConverter.GetBytes((short)1).CopyTo(sonar, 88);
+            BitConverter.GetBytes((ushort)4).CopyTo(sonar, 114);
+            BitConverter.GetBytes(20000u).CopyTo(sonar, 116);
+            BitConverter.GetBytes(45123456u).CopyTo(sonar, 200);
             var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(80, 20, 1, sonar, new byte[] { 1, 0, 2, 0, 3, 0, 4, 0 })));
 
             string details = JsfFile.Select(vm, 0);
