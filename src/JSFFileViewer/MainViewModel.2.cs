@@ -504,7 +504,7 @@ namespace JSFFileViewer
         ptr = Marshal.OffsetOf(typeof(BathymetricDataMessageType), "Version");
         int offset = Marshal.SizeOf(typeof(BathymetricDataMessageType));
 
-        Func<double> getTime = () => TimeToFirstSample + TimeScaleFactor * 4;
+        Func<double> getTime = () => TimeToFirstSample + TimeScaleFactor * BitConverter.ToUInt16(aData, offset);
         Func<double> getBeam = () => 90 - angleScaleFactor * BitConverter.ToInt16(aData, offset + 2);
         Func<double> getAmplitude = () => Math.Pow(10, -BitConverter.ToInt16(aData, offset + 4) / AmplitudeScaleFactor / 20);
         Action<double, double, double> addValue = (t, b, a) => this.AddNewValueToChart(t, format, b, a, Channel);
@@ -520,6 +520,7 @@ namespace JSFFileViewer
             while (NumOfSamples > 0)
             {
               addValue(getTime(), getBeam(), getAmplitude());
+              offset += 6;
               qualFactor = BitConverter.ToUInt16(aData, offset);
               stbr.AppendLine("Quality: " + ((qualFactor / Math.Pow(2, 16)) * 100).ToString());
               offset += 2;
@@ -532,6 +533,7 @@ namespace JSFFileViewer
             while (NumOfSamples > 0)
             {
               addValue(getTime(), getBeam(), getAmplitude());
+              offset += 6;
               stbr.AppendLine("Flag: " + aData[offset++].ToString());
               stbr.AppendLine("Quality: " + (aData[offset++] / (Math.Pow(2, 8)) * 100).ToString());
 

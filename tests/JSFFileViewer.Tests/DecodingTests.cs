@@ -79,6 +79,31 @@ namespace JSFFileViewer.Tests
         }
 
         [Fact]
+        public void BathymetricData_Formats0And1_ReadEightByteSamplesAndChartTheirTimes()
+        {
+            var bathy = new BathymetricDataMessageType { NumberOfSamples = 2, Version = 0, TimeToFirstSample = 10, TimeScaleFactor = 0.5f, AngleScaleFactor = 1f, AmplitudeScaleFactor = 1f };
+            // time, angle, amplitude, then quality (format 0) or flag and quality (format 1)
+            byte[] format0 = { 6, 0, 0, 0, 0, 0, 0x00, 0x80, 8, 0, 0, 0, 0, 0, 0x00, 0x40 };
+            byte[] format1 = { 6, 0, 0, 0, 0, 0, 3, 128, 8, 0, 0, 0, 0, 0, 5, 64 };
+            byte[] bathy0 = JsfFile.Bytes(bathy);
+            bathy.Version = 1;
+            var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(3000, 40, 1, bathy0, format0), JsfFile.Message(3000, 40, 1, JsfFile.Bytes(bathy), format1)));
+            var chartValues = (System.Collections.Generic.List<Tuple<double, double, double, byte>>)typeof(MainViewModel)
+                .GetField("_listBathyChartValues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(vm);
+
+            string details = JsfFile.Select(vm, 0);
+
+            Assert.Contains("Quality: 50\n", details);
+            Assert.Contains("Quality: 25\n", details);
+            Assert.Equal(new[] { 13d, 14d }, chartValues.Select(v => v.Item1));
+
+            details = JsfFile.Select(vm, 1);
+
+            Assert.Contains("Flag: 3\nQuality: 50\n", details);
+            Assert.Contains("Flag: 5\nQuality: 25\n", details);
+        }
+
+        [Fact]
         public void BathymetricPosition_ShowsFlagsAndUnits()
         {
             var position = new PositionMessageType { flags = 0x18, latitude = 41.5, longitude = -70.25 };
