@@ -19,7 +19,7 @@ namespace JSFFileViewer
         }
         public void Clear()
         {
-            logMessages = string.Empty;
+            LogMessages = string.Empty;
         }
     }
 }

@@ -51,6 +51,19 @@ namespace JSFFileViewer.Tests
         }
 
         [Fact]
+        public void LoggerClear_TellsTheLogWindow()
+        {
+            var vm = new MainViewModel();
+            MainViewModel.AddLogRecord("Loading file: test.jsf");
+            bool notified = false;
+            vm.Logger.PropertyChanged += (s, e) => notified |= e.PropertyName == "LogMessages" && vm.Logger.LogMessages == string.Empty;
+
+            vm.Logger.Clear();
+
+            Assert.True(notified);
+        }
+
+        [Fact]
         public void ReadingErrors_AreLoggedAndTheMessagesBeforeThemKept()
         {
             byte[] badStart = JsfFile.Message(80, 20, 1, new byte[240]);
