@@ -244,7 +244,7 @@ namespace JSFFileViewer
                 }
                 else
                 {
-                    this.DumpReservedData(aStringBuilderOutput, objValue, fieldInfo);
+                    this.DumpReservedData(aStringBuilderOutput, fieldInfo.GetValue(objValue), fieldInfo);
                 }
             }
         }
