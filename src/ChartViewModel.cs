@@ -365,6 +365,7 @@ namespace JSFFileViewer
                 Colors.Blue, Colors.Black, Colors.Green, Colors.Red, Colors.Cyan, Colors.Magenta, Colors.Yellow
             };
 
+            List<ChannelColorMapItem> listOldChannelColors = _listChannelColors.ToList();
             _listChannelColors.Clear();
             for (int i = intRange; i < endRange; i++)
             {
@@ -376,7 +377,7 @@ namespace JSFFileViewer
                     Color clr = arrChartColors[_listChannelColors.Count % arrChartColors.Count];
                     var bytes = new byte[] { clr.B, clr.G, clr.R, clr.A };
 
-                    _listChannelColors.Add(new ChannelColorMapItem(nColorIdx, bytes));
+                    _listChannelColors.Add(listOldChannelColors.FirstOrDefault(o => o.ChannelId == nColorIdx) ?? new ChannelColorMapItem(nColorIdx, bytes));
                 }
             }
 
@@ -385,7 +386,7 @@ namespace JSFFileViewer
 
         internal void SetImageSize(SizeChangedEventArgs e)
         {
-            ChartImage = new WriteableBitmap((int)e.NewSize.Width, (int)e.NewSize.Height, 96, 96, PixelFormats.Pbgra32, null);
+            ChartImage = new WriteableBitmap(Math.Max(1, (int)e.NewSize.Width), Math.Max(1, (int)e.NewSize.Height), 96, 96, PixelFormats.Pbgra32, null);
             UpdateChartImage();
         }
 
@@ -729,7 +730,7 @@ namespace JSFFileViewer
         {
             step = aStep;
 
-            string[] strArr = aStep.ToString().Split('.');
+            string[] strArr = aStep.ToString(CultureInfo.InvariantCulture).Split('.');
             if (strArr.Length > 1)
             {
                 format = "F" + strArr[1].Length.ToString();

@@ -180,7 +180,7 @@ namespace JSFFileViewer
 
         internal void ImageSizeChanged(SizeChangedEventArgs e)
         {
-            GraphicalMessageData = new WriteableBitmap((int)e.NewSize.Width, (int)e.NewSize.Height, 96, 96, PixelFormats.Pbgra32, null);
+            GraphicalMessageData = new WriteableBitmap(Math.Max(1, (int)e.NewSize.Width), Math.Max(1, (int)e.NewSize.Height), 96, 96, PixelFormats.Pbgra32, null);
             RebuildImageIfRequired();
         }
 
