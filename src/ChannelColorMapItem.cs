@@ -10,11 +10,11 @@ namespace JSFFileViewer
 		/// <summary>
 		/// Constructor for the ChannelColorMapItem
 		/// </summary>
-		/// <param name="messageId">id of the channel this item represents</param>
+		/// <param name="channelId">id of the channel this item represents</param>
 		/// <param name="color">the color of the item</param>
-		public ChannelColorMapItem(int messageId, byte[] color)
+		public ChannelColorMapItem(int channelId, byte[] color)
 		{
-			_channelId = messageId;
+			_channelId = channelId;
 			_color = color;
 		}
 

@@ -12,7 +12,7 @@ namespace JSFFileViewer
     public class ChartViewModel : ViewModelBase
     {
         private int endRange;
-        int intRange = 1;
+        int startRange = 1;
 
         /// <summary>
         /// Title of the plot
@@ -98,7 +98,7 @@ namespace JSFFileViewer
         /// <summary>
         /// X axis minimum
         /// </summary>
-        double _xMin, _xMaxDIsp, _xMinDisp;
+        double _xMin, _xMaxDisp, _xMinDisp;
         public double XMin
         {
             get
@@ -125,13 +125,13 @@ namespace JSFFileViewer
         {
             get
             {
-                return _xMaxDIsp;
+                return _xMaxDisp;
             }
             set
             {
-                if (_xMaxDIsp != value)
+                if (_xMaxDisp != value)
                 {
-                    _xMaxDIsp = value;
+                    _xMaxDisp = value;
                     OnPropertyChanged("XMaxDisp");
                 }
             }
@@ -315,12 +315,12 @@ namespace JSFFileViewer
                 return;
             }
 
-            double xMin = _listChartPoints[intRange].Point.X;
+            double xMin = _listChartPoints[startRange].Point.X;
             double xMax = xMin;
-            double yMin = _listChartPoints[intRange].Point.Y;
+            double yMin = _listChartPoints[startRange].Point.Y;
             double yMax = yMin;
 
-            for (int i=intRange; i<endRange; i++)
+            for (int i=startRange; i<endRange; i++)
             {
                 double x = _listChartPoints[i-1].Point.X;
                 if (xMin > x)
@@ -367,7 +367,7 @@ namespace JSFFileViewer
 
             List<ChannelColorMapItem> listOldChannelColors = _listChannelColors.ToList();
             _listChannelColors.Clear();
-            for (int i = intRange; i < endRange; i++)
+            for (int i = startRange; i < endRange; i++)
             {
                 int nColorIdx = GetChannelIdx(_listChartPoints[i]);
 
@@ -391,23 +391,23 @@ namespace JSFFileViewer
         }
 
         byte[] _tmpBuffer = new byte[4];
-        internal void SetZoomParm(System.Windows.Input.MouseEventArgs e1, int pX)
+        internal void SetZoomParm(System.Windows.Input.MouseEventArgs e, int pX)
         {
 
-            if (e1.LeftButton != System.Windows.Input.MouseButtonState.Released)
+            if (e.LeftButton != System.Windows.Input.MouseButtonState.Released)
             {
 
 
-                intRange = pX;
-                endRange = (int)((double)endRange - (double)endRange * 0.07);
+                startRange = pX;
+                endRange = (int)(endRange - endRange * 0.07);
 
-                if (intRange > _listChartPoints.Count - 1)
+                if (startRange > _listChartPoints.Count - 1)
                 {
-                    intRange = (int)((double)_listChartPoints.Count - 0.07 * _listChartPoints.Count);
+                    startRange = (int)(_listChartPoints.Count - 0.07 * _listChartPoints.Count);
                 }
-                if (intRange < 1)
+                if (startRange < 1)
                 {
-                    intRange = 1;
+                    startRange = 1;
                 }
                 if (endRange < 1)
                 {
@@ -416,25 +416,25 @@ namespace JSFFileViewer
 
             }
 
-            if (e1.RightButton != System.Windows.Input.MouseButtonState.Released)
+            if (e.RightButton != System.Windows.Input.MouseButtonState.Released)
             {
 
-                intRange = pX;
-                endRange = (int)((double)endRange + 0.07 * endRange);
+                startRange = pX;
+                endRange = (int)(endRange + 0.07 * endRange);
 
                 if (endRange > _listChartPoints.Count - 1)
                 {
-                    endRange = (int)((double)endRange - 0.07 * endRange);
+                    endRange = (int)(endRange - 0.07 * endRange);
                 }
 
-                if (intRange > endRange)
+                if (startRange > endRange)
                 {
-                    intRange = (int)((double)_listChartPoints.Count - 0.07 * _listChartPoints.Count);
+                    startRange = (int)(_listChartPoints.Count - 0.07 * _listChartPoints.Count);
 
                 }
-                if (intRange < 1)
+                if (startRange < 1)
                 {
-                    intRange = 1;
+                    startRange = 1;
                 }
 
 
@@ -520,7 +520,7 @@ namespace JSFFileViewer
 
             #endregion
 
-            for (int nRangeIdx = intRange; nRangeIdx < endRange-1; nRangeIdx++)
+            for (int nRangeIdx = startRange; nRangeIdx < endRange-1; nRangeIdx++)
 
             {
                 int nx = (int)(xMult * (_listChartPoints[nRangeIdx].Point.X - XMin)) + (int)YAXIS_WIDTH;
@@ -655,7 +655,7 @@ namespace JSFFileViewer
 
                 Int32Rect src = new Int32Rect(0, 0, colWidth, rowHeight);
                 int posY = Math.Min(Math.Max(ind - rowHeight / 2, 0), nChartImageHeight - rowHeight);
-                _writeableBitmapChartImage.WritePixels(src, textData.piexes, colWidth * 4, 0, posY);
+                _writeableBitmapChartImage.WritePixels(src, textData.pixels, colWidth * 4, 0, posY);
 
                 ind += nChartImageHeight / nBars;
             }
@@ -664,13 +664,13 @@ namespace JSFFileViewer
 
         class TextPixels
         {
-            public byte[] piexes { get; private set; }
+            public byte[] pixels { get; private set; }
             public int height { get; private set; }
             public int width { get; private set; }
 
-            public TextPixels(byte[] piexes, int height, int width)
+            public TextPixels(byte[] pixels, int height, int width)
             {
-                this.piexes = piexes;
+                this.pixels = pixels;
                 this.height = height;
                 this.width = width;
             }

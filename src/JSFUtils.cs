@@ -76,11 +76,11 @@ namespace JSFFileViewer
 
         public static bool ReadJSFHeader(FileStream aFileStream, out SonarMessageHeader aHeader, ReportErrorHandler aReportErrorHandler, byte[] aBufferSonarMessageHeader)
         {
-            int nNumBytesReead = aFileStream.Read(aBufferSonarMessageHeader, 0, aBufferSonarMessageHeader.Length);
-            if (nNumBytesReead != aBufferSonarMessageHeader.Length)
+            int nNumBytesRead = aFileStream.Read(aBufferSonarMessageHeader, 0, aBufferSonarMessageHeader.Length);
+            if (nNumBytesRead != aBufferSonarMessageHeader.Length)
             {
-                string strError = string.Format("Header too short. Expected: 16 bytes, Received: {0} bytes.", nNumBytesReead);
-                if (nNumBytesReead != 0)
+                string strError = string.Format("Header too short. Expected: 16 bytes, Received: {0} bytes.", nNumBytesRead);
+                if (nNumBytesRead != 0)
                 {
                     if (aReportErrorHandler != null)
                         aReportErrorHandler(strError);
@@ -165,11 +165,11 @@ namespace JSFFileViewer
 
             GCHandle pinnedObject = GCHandle.Alloc(aData, GCHandleType.Pinned);
 
-            object aObj = Marshal.PtrToStructure(pinnedObject.AddrOfPinnedObject(), aType);        
+            object obj = Marshal.PtrToStructure(pinnedObject.AddrOfPinnedObject(), aType);        
 
             pinnedObject.Free();
 
-            return aObj;
+            return obj;
         }
     }
 }

@@ -60,7 +60,7 @@ namespace JSFFileViewer
                         uint nSeconds = BitConverter.ToUInt32(bytesSonarMessage, 0);
                         uint nNanoseconds = BitConverter.ToUInt32(bytesSonarMessage, 4);
                         double dbTime = 0;
-                        getTimeInSeconds(nSeconds, nNanoseconds, out dbTime);
+                        GetTimeInSeconds(nSeconds, nNanoseconds, out dbTime);
                         ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(nMessageCount, dbTime) };
                         chartData.Values.Add(chartPoint);
                         ++nMessageCount;
@@ -79,7 +79,7 @@ namespace JSFFileViewer
 
                         long nTime100ns = BitConverter.ToInt64(bytesSonarMessage, 0);
                         double dbTime = 0;
-                        getTimeInSeconds(nTime100ns, out dbTime);
+                        GetTimeInSeconds(nTime100ns, out dbTime);
                         ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(nMessageCount, dbTime) };
                         chartData.Values.Add(chartPoint);
                         ++nMessageCount;
@@ -174,7 +174,7 @@ namespace JSFFileViewer
                                 JSFUtils.ReadJSFMessage(fs, out sonarMessageHeader, out bytesSonarMessage, errMsg => { AddLogRecord(errMsg); }, bufferSonarMessageHeader);
 
                                 JSFData jsfData = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), bytesSonarMessage);
-                                ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(MessageUtil.getgroupCoordX(jsfData), MessageUtil.getgroupCoordY(jsfData)) };
+                                ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(MessageUtil.GetGroupCoordX(jsfData), MessageUtil.GetGroupCoordY(jsfData)) };
                                 chartData.Values.Add(chartPoint);
                             }
                         }
@@ -190,7 +190,7 @@ namespace JSFFileViewer
                                 JSFUtils.ReadJSFMessage(fs, out sonarMessageHeader, out bytesSonarMessage, errMsg => { AddLogRecord(errMsg); }, bufferSonarMessageHeader);
 
                                 JSFData jsfData = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), bytesSonarMessage);
-                                Timestamp timestamp = MessageUtil.getTimeStamp(jsfData);
+                                Timestamp timestamp = MessageUtil.GetTimeStamp(jsfData);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(timestamp.Time + 0.001 * timestamp.Milliseconds, jsfData.PingNumber) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -229,7 +229,7 @@ namespace JSFFileViewer
 
                                 SASData sasData = (SASData)JSFUtils.GetJSFObject(typeof(SASData), bytesSonarMessage);
 
-                                Timestamp timestamp = MessageUtil.getTimeStamp(sasData);
+                                Timestamp timestamp = MessageUtil.GetTimeStamp(sasData);
 
                                 double dbTime = timestamp.Time + 0.001 * timestamp.Milliseconds;
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(nMessageCount, dbTime) };
@@ -269,7 +269,7 @@ namespace JSFFileViewer
                                 SASData sasData = (SASData)JSFUtils.GetJSFObject(typeof(SASData), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(sasData));
 
-                                Timestamp timestamp = MessageUtil.getTimeStamp(sasData);
+                                Timestamp timestamp = MessageUtil.GetTimeStamp(sasData);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(timestamp.Time + 0.001 * timestamp.Milliseconds, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -452,7 +452,7 @@ namespace JSFFileViewer
                                 BathymetricDataMessageType jsfData = (BathymetricDataMessageType)JSFUtils.GetJSFObject(typeof(BathymetricDataMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -479,7 +479,7 @@ namespace JSFFileViewer
                                 AttitudeMessageType jsfData = (AttitudeMessageType)JSFUtils.GetJSFObject(typeof(AttitudeMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -506,7 +506,7 @@ namespace JSFFileViewer
                                 PressureMessageType jsfData = (PressureMessageType)JSFUtils.GetJSFObject(typeof(PressureMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -533,7 +533,7 @@ namespace JSFFileViewer
                                 AltitudeMessageType jsfData = (AltitudeMessageType)JSFUtils.GetJSFObject(typeof(AltitudeMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -560,7 +560,7 @@ namespace JSFFileViewer
                                 PositionMessageType jsfData = (PositionMessageType)JSFUtils.GetJSFObject(typeof(PositionMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -587,7 +587,7 @@ namespace JSFFileViewer
                                 StatusMessageType jsfData = (StatusMessageType)JSFUtils.GetJSFObject(typeof(StatusMessageType), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
                                 double dbTime = 0;
-                                getTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
+                                GetTimeInSeconds(jsfData.TimeSince1970, jsfData.Nanoseconds, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -628,13 +628,13 @@ namespace JSFFileViewer
                                 {
                                     PositionAttitudeAndQualityMessageType jsfData = (PositionAttitudeAndQualityMessageType)JSFUtils.GetJSFObject(typeof(PositionAttitudeAndQualityMessageType), bytesSonarMessage);
                                     dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
-                                    getTimeInSeconds(jsfData.timeReceipt100ns, out dbTime);
+                                    GetTimeInSeconds(jsfData.timeReceipt100ns, out dbTime);
                                 }
                                 else
                                 {
                                     AttitudeAndQualityMessageType jsfData = (AttitudeAndQualityMessageType)JSFUtils.GetJSFObject(typeof(AttitudeAndQualityMessageType), bytesSonarMessage);
                                     dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
-                                    getTimeInSeconds(jsfData.timeReceipt100ns, out dbTime);
+                                    GetTimeInSeconds(jsfData.timeReceipt100ns, out dbTime);
                                 }
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
@@ -671,7 +671,7 @@ namespace JSFFileViewer
                                 BeamData beamData = (BeamData)JSFUtils.GetJSFObject(typeof(BeamData), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(beamData));
                                 double dbTime = 0;
-                                getTimeInSeconds(beamData.timestamp100ns, out dbTime);
+                                GetTimeInSeconds(beamData.timestamp100ns, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }
@@ -699,7 +699,7 @@ namespace JSFFileViewer
                                 PhasedArrayData phasedArrayData = (PhasedArrayData)JSFUtils.GetJSFObject(typeof(PhasedArrayData), bytesSonarMessage);
                                 double dValue = Convert.ToDouble(fieldInfo.GetValue(phasedArrayData));
                                 double dbTime = 0;
-                                getTimeInSeconds(phasedArrayData.timestamp100ns, out dbTime);
+                                GetTimeInSeconds(phasedArrayData.timestamp100ns, out dbTime);
                                 ChartPoint chartPoint = new ChartPoint { Channel = mhd.Channel, Subsystem = mhd.SubSystem, Point = new System.Windows.Point(dbTime, dValue) };
                                 chartData.Values.Add(chartPoint);
                             }

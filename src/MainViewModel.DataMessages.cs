@@ -825,7 +825,7 @@ namespace JSFFileViewer
         stbr.AppendLine("\tAntenna Altitude in meters");
       }
     }
-    public void DumpPitchRollVAlidityFlags(byte[] aData, StringBuilder stbr)
+    public void DumpPitchRollValidityFlags(byte[] aData, StringBuilder stbr)
     {
       int offset = Marshal.SizeOf(typeof(DEVData));
       IntPtr ptr = Marshal.OffsetOf(typeof(PitchRollData), "Flags");

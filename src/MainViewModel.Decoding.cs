@@ -72,7 +72,7 @@ namespace JSFFileViewer
                     break;
                 case 2020:
                     DumpObject(stbr, name, getDevicePayload(typeof(PitchRollData)));
-                    DumpPitchRollVAlidityFlags(aData, stbr);
+                    DumpPitchRollValidityFlags(aData, stbr);
                     break;
                 case 2060:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVPressure)));

@@ -397,7 +397,7 @@ namespace JSFFileViewer
         /// </summary>
         /// <param name="timeSince1970">Unix time stamp</param>
         /// <param name="nanoseconds">fractional seconds</param>
-        private void getTimeInSeconds(uint timeSince1970, uint nanoseconds, out double time)
+        private void GetTimeInSeconds(uint timeSince1970, uint nanoseconds, out double time)
         { 
             DateTime jsTime=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
             long startTick = jsTime.Ticks;// Gets the number of ticks that represent the date and time of this instance.
@@ -409,7 +409,7 @@ namespace JSFFileViewer
         /// Computes a time in seconds from a time stamp given in units of 100 nanoseconds since January 1, 1970.
         /// </summary>
         /// <param name="timestamp100ns">time stamp in units of 100 nanoseconds</param>
-        private void getTimeInSeconds(long timestamp100ns, out double time)
+        private void GetTimeInSeconds(long timestamp100ns, out double time)
         {
             DateTime jsTime=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
             long startTick = jsTime.Ticks;// Gets the number of ticks that represent the date and time of this instance.

@@ -1011,7 +1011,7 @@ namespace JSFFileViewer
                                 UInt32 timeSinceMidnight = BitConverter.ToUInt32(sonarMessageBlock, 4);
 
                                 double sec = 0;
-                                getTimeInSeconds(timeSince1970, timeSinceMidnight, out sec);
+                                GetTimeInSeconds(timeSince1970, timeSinceMidnight, out sec);
 
                                 pitch.Add(Tuple.Create<int, double>(pitchRollDataHeaderDescriptor.MessageNumber, sec));
                             }                       

@@ -19,17 +19,17 @@ namespace JSFFileViewer
 
             string details = values[0] as string;
 
-            string segment = values[1] as string;
+            string pingDiscontinuity = values[1] as string;
 
-            var tweenPingNumber = (!string.IsNullOrWhiteSpace(segment) && segment.Contains("PingNumber"));
+            var isPingNumberDiscontinuous = (!string.IsNullOrWhiteSpace(pingDiscontinuity) && pingDiscontinuity.Contains("PingNumber"));
 
-            string segment1 = values[2] as string;
+            string timeDiscontinuityBySS = values[2] as string;
 
-            var tweenTimeSince1970 = (!string.IsNullOrWhiteSpace(segment1) && segment1.Contains("TimeSince1970"));
+            var isTimeDiscontinuousBySS = (!string.IsNullOrWhiteSpace(timeDiscontinuityBySS) && timeDiscontinuityBySS.Contains("TimeSince1970"));
 
-            string segment2 = values[3] as string;
+            string timeDiscontinuityBySrc = values[3] as string;
 
-            var tweenMessageSource = (!string.IsNullOrWhiteSpace(segment2) && segment2.Contains("MessageSource"));
+            var isTimeDiscontinuousBySrc = (!string.IsNullOrWhiteSpace(timeDiscontinuityBySrc) && timeDiscontinuityBySrc.Contains("MessageSource"));
 
             if (!string.IsNullOrEmpty(details))
 			{
@@ -58,7 +58,7 @@ namespace JSFFileViewer
 						return result;
 					};
 
-					Action<string> FindDataVaildityFlag = delegate (string prefix)
+					Action<string> FindDataValidityFlag = delegate (string prefix)
 					{
 						string str = GetNumberString(details, prefix, Environment.NewLine);
 						if (!string.IsNullOrWhiteSpace(str))
@@ -76,11 +76,11 @@ namespace JSFFileViewer
 
 					if (isSonar)
 					{
-						FindDataVaildityFlag("ValidityFlags : 0x");
+						FindDataValidityFlag("ValidityFlags : 0x");
 					}
 					if (isBathyStatus)
 					{
-						FindDataVaildityFlag("Valid Flags: 0x");
+						FindDataValidityFlag("Valid Flags: 0x");
 					}
 
 					Func<string, string, int> getNumberIntValue = delegate(string line, string prefix)
@@ -115,7 +115,7 @@ namespace JSFFileViewer
 
 						if (line.Contains("TimeSince1970 : "))
 						{
-                            if (tweenTimeSince1970)
+                            if (isTimeDiscontinuousBySS)
                             {
                                 para.Background = new SolidColorBrush(Colors.Red);
                             }
@@ -123,7 +123,7 @@ namespace JSFFileViewer
 
 						if (line.Contains("PingNumber : "))
 						{
-                            if (tweenPingNumber)
+                            if (isPingNumberDiscontinuous)
                             {
                                 para.Background = new SolidColorBrush(Colors.Red);
                             }
@@ -131,7 +131,7 @@ namespace JSFFileViewer
 
 						if (line.Contains("MessageSource : "))
 						{
-                            if (tweenMessageSource)
+                            if (isTimeDiscontinuousBySrc)
                             {
                                 para.Background = new SolidColorBrush(Color.FromRgb(255, 190, 0));
                             }
@@ -282,8 +282,8 @@ namespace JSFFileViewer
 
 							if (line.Contains("DataFormat : "))
 							{
-								Int16 dfd = getShortValue(line, "DataFormat : ");
-								if (dfd > 255)
+								Int16 dataFormat = getShortValue(line, "DataFormat : ");
+								if (dataFormat > 255)
 									para.Background = new SolidColorBrush(Color.FromRgb(255, 190, 0));
 							}
 

@@ -8,7 +8,7 @@ namespace JSFFileViewer
         /// <summary>
         /// Time stamp of a sonar data message: seconds since 1970 and the milliseconds of that second
         /// </summary>
-        public static Timestamp getTimeStamp(JSFData aData)
+        public static Timestamp GetTimeStamp(JSFData aData)
         {
             return new Timestamp { Time = (uint)aData.TimeSince1970, Milliseconds = aData.MillisecondsToday % 1000 };
         }
@@ -16,7 +16,7 @@ namespace JSFFileViewer
         /// <summary>
         /// Time stamp of a SAS data message: seconds since 1970 and the milliseconds of that second
         /// </summary>
-        public static Timestamp getTimeStamp(SASData aData)
+        public static Timestamp GetTimeStamp(SASData aData)
         {
             return new Timestamp { Time = aData.TimeSince1970, Milliseconds = aData.MillisecondsToday % 1000 };
         }
@@ -24,7 +24,7 @@ namespace JSFFileViewer
         /// <summary>
         /// Group coordinate X in the units that CoordUnits gives: m, degrees or, when unknown, as recorded
         /// </summary>
-        public static double getgroupCoordX(JSFData aData)
+        public static double GetGroupCoordX(JSFData aData)
         {
             return ToCoordUnits(aData.GroupCoordX, aData.CoordUnits);
         }
@@ -32,7 +32,7 @@ namespace JSFFileViewer
         /// <summary>
         /// Group coordinate Y in the units that CoordUnits gives: m, degrees or, when unknown, as recorded
         /// </summary>
-        public static double getgroupCoordY(JSFData aData)
+        public static double GetGroupCoordY(JSFData aData)
         {
             return ToCoordUnits(aData.GroupCoordY, aData.CoordUnits);
         }

@@ -19,7 +19,7 @@ namespace JSFFileViewer
         public const string DHz = "DHz";
         public const string KHz = "KHz";
         public const string percent = "%";
-        public const string dB100Metter = "dB/100m";
+        public const string dB100Meter = "dB/100m";
         public const string dB = "dB";
         public const string psi = "psi";
         public const string milliPSI = "milliPSI";
@@ -91,7 +91,7 @@ namespace JSFFileViewer
 
                         {
                             "appliedTVG",
-                            dB100Metter
+                            dB100Meter
                         }
             }
             },
@@ -138,7 +138,7 @@ namespace JSFFileViewer
                         },
                         {
                             "appliedTVG",
-                            dB100Metter
+                            dB100Meter
                         }
             }
             },
