@@ -589,7 +589,7 @@ namespace JSFFileViewer
 
         #endregion
 
-        #region Appctile Setting
+        #region App Settings
         /// <summary>
         /// Load previouly saved application user settings.
         /// </summary>
@@ -923,12 +923,11 @@ namespace JSFFileViewer
         /// Highest discontinuity by ping number for deeper analysis 
         /// </summary>
         private void FindTimePingDiscontinuity(
-            Dictionary<int, bool> _dictMessageFilterSS)
+            Dictionary<int, bool> aDictMessageFilterSS)
         {
             List<MessageHeaderDescriptor> listHeaderDescriptors =
                 JSFUtils.LoadJSFHeaders(_strLoadedFileName, new ReportErrorHandler((result) => { }));
 
-            StringBuilder strResult = new StringBuilder();
             List<System.Int32> messageID = new List<Int32>() { 80,3000 };
 
             Console.WriteLine();
@@ -940,34 +939,32 @@ namespace JSFFileViewer
 
                 byte[] headerBufferSonar = JSFUtils.CreateBufferSonarMessageHeader();
 
-                Int32 msgSize = Marshal.SizeOf(typeof(JSFData));
-
                 if (listHeaderDescriptorsId.Count > 0)
                 {
-                    foreach (KeyValuePair<int, bool> SS in _dictMessageFilterCh)
+                    foreach (KeyValuePair<int, bool> ch in _dictMessageFilterCh)
                     {
-                        List<Tuple<int,int>> pingID = new List<Tuple<int, int>>();
-                        foreach (MessageHeaderDescriptor pitchRollDataHeaderDescriptor in listHeaderDescriptorsId.FindAll((MessageHeaderDescriptor definition) => { return (definition.Channel == SS.Key); }))
+                        List<Tuple<int,int>> pingNumbers = new List<Tuple<int, int>>();
+                        foreach (MessageHeaderDescriptor headerDescriptor in listHeaderDescriptorsId.FindAll((MessageHeaderDescriptor definition) => { return (definition.Channel == ch.Key); }))
                         {
                             SonarMessageHeader sonarMessageHeader;
                             byte[] sonarMessageBlock;                          
                             using (FileStream inFile = File.Open(_strLoadedFileName, FileMode.Open, FileAccess.Read))
                             {
-                                inFile.Seek(pitchRollDataHeaderDescriptor.Offset, SeekOrigin.Begin);
+                                inFile.Seek(headerDescriptor.Offset, SeekOrigin.Begin);
                                 JSFUtils.ReadJSFMessage(inFile, out sonarMessageHeader, out sonarMessageBlock, new ReportErrorHandler((result) => { }), headerBufferSonar);
                             }
 
                             JSFData jsf = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), sonarMessageBlock);
                             object result = jsf.GetType().GetField("PingNumber").GetValue(jsf);
-                            pingID.Add(Tuple.Create<int, int>(pitchRollDataHeaderDescriptor.MessageNumber, Int32.Parse(result.ToString())));
+                            pingNumbers.Add(Tuple.Create<int, int>(headerDescriptor.MessageNumber, Int32.Parse(result.ToString())));
                         }
-                        for(int i = 0; i < pingID.Count - 1; i++)
+                        for(int i = 0; i < pingNumbers.Count - 1; i++)
                         {
-                            int pitchDif = pingID[i + 1].Item2 - pingID[i].Item2;
-                            if(pitchDif > 1 || pitchDif < 1)
+                            int pingDif = pingNumbers[i + 1].Item2 - pingNumbers[i].Item2;
+                            if(pingDif > 1 || pingDif < 1)
                             {
-                                pingDiscontinuityMessageNumbers.Add(pingID[i + 1].Item1);
-                                Console.Write(pingID[i + 1].Item1.ToString()+" ");
+                                pingDiscontinuityMessageNumbers.Add(pingNumbers[i + 1].Item1);
+                                Console.Write(pingNumbers[i + 1].Item1.ToString()+" ");
                             }
                         }
                     }
@@ -976,53 +973,52 @@ namespace JSFFileViewer
 
             //Find discontinuity by SS
             Console.WriteLine("time continuity by subsystem ");
-            StringBuilder strResult1 = new StringBuilder();
 
-            foreach (KeyValuePair<Int32, bool> SS in _dictMessageFilterSS)
+            foreach (KeyValuePair<Int32, bool> ss in aDictMessageFilterSS)
             {
                 foreach (Int32 msgId in messageID)
                 {
-                    List<MessageHeaderDescriptor> listHeaderDescriptorsSS = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (definition.SubSystem == SS.Key && definition.MessageId == msgId); });
+                    List<MessageHeaderDescriptor> listHeaderDescriptorsSS = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (definition.SubSystem == ss.Key && definition.MessageId == msgId); });
                     byte[] headerBufferSonar = JSFUtils.CreateBufferSonarMessageHeader();
                     if (listHeaderDescriptorsSS.Count > 0)
                     {
-                        List<Tuple<int, double>> pitch = new List<Tuple<int, double>>();
-                        foreach (MessageHeaderDescriptor pitchRollDataHeaderDescriptor in listHeaderDescriptorsSS)
+                        List<Tuple<int, double>> times = new List<Tuple<int, double>>();
+                        foreach (MessageHeaderDescriptor headerDescriptor in listHeaderDescriptorsSS)
                         {
                             SonarMessageHeader sonarMessageHeader;
                             byte[] sonarMessageBlock;
                             using (FileStream inFile = File.Open(_strLoadedFileName, FileMode.Open, FileAccess.Read))
                             {
-                                inFile.Seek(pitchRollDataHeaderDescriptor.Offset, SeekOrigin.Begin);
+                                inFile.Seek(headerDescriptor.Offset, SeekOrigin.Begin);
                                 JSFUtils.ReadJSFMessage(inFile, out sonarMessageHeader, out sonarMessageBlock, new ReportErrorHandler((result) => { }), headerBufferSonar);
                             }
                         
-                            if (pitchRollDataHeaderDescriptor.MessageId == 80)
+                            if (headerDescriptor.MessageId == 80)
                             {
                                 var jsf = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), sonarMessageBlock);
                                 Type jsfType = jsf.GetType();
 
                                 double seconds = Int32.Parse(jsfType.GetField("TimeSince1970").GetValue(jsf).ToString()) + GetMilliSecond(jsfType, jsf)/1000.0;
-                                pitch.Add(Tuple.Create<int, double>(pitchRollDataHeaderDescriptor.MessageNumber, seconds));
+                                times.Add(Tuple.Create<int, double>(headerDescriptor.MessageNumber, seconds));
                             }
-                            if (pitchRollDataHeaderDescriptor.MessageId == 3000)
+                            if (headerDescriptor.MessageId == 3000)
                             {
                                 UInt32 timeSince1970 = BitConverter.ToUInt32(sonarMessageBlock, 0);
-                                UInt32 timeSinceMidnight = BitConverter.ToUInt32(sonarMessageBlock, 4);
+                                UInt32 nanoseconds = BitConverter.ToUInt32(sonarMessageBlock, 4);
 
                                 double sec = 0;
-                                GetTimeInSeconds(timeSince1970, timeSinceMidnight, out sec);
+                                GetTimeInSeconds(timeSince1970, nanoseconds, out sec);
 
-                                pitch.Add(Tuple.Create<int, double>(pitchRollDataHeaderDescriptor.MessageNumber, sec));
+                                times.Add(Tuple.Create<int, double>(headerDescriptor.MessageNumber, sec));
                             }                       
                         }
-                        for (int i = 0; i < pitch.Count - 1; i++)
+                        for (int i = 0; i < times.Count - 1; i++)
                         {
-                            double pitchDif = pitch[i + 1].Item2 - pitch[i].Item2;
-                            if (pitchDif > 1 || pitchDif < 0)
+                            double timeDif = times[i + 1].Item2 - times[i].Item2;
+                            if (timeDif > 1 || timeDif < 0)
                             {
-                                timeDiscontinuityBySSMessageNumbers.Add(pitch[i + 1].Item1);
-                                Console.Write(pitch[i + 1].Item1.ToString() + " ");
+                                timeDiscontinuityBySSMessageNumbers.Add(times[i + 1].Item1);
+                                Console.Write(times[i + 1].Item1.ToString() + " ");
                             }
                         }
                     }
@@ -1031,57 +1027,54 @@ namespace JSFFileViewer
 
             Console.WriteLine();
             Console.WriteLine("time continuity by message source ");
-            StringBuilder strResult2 = new StringBuilder();
             messageID.Clear();
             messageID = new List<Int32>() { 2000,2002,2020,2043,2060,2100 };          
-            Dictionary<UInt32, bool> _dictMessageFilterSource = new Dictionary<UInt32, bool>();
-            List<KeyValuePair<UInt32, Tuple<int, UInt32> >> pitchKeyValue = new List<KeyValuePair<UInt32, Tuple<int, UInt32> >>();
+            Dictionary<UInt32, bool> dictMessageFilterSource = new Dictionary<UInt32, bool>();
+            List<KeyValuePair<UInt32, Tuple<int, UInt32> >> sourceTimes = new List<KeyValuePair<UInt32, Tuple<int, UInt32> >>();
 
-           List<MessageHeaderDescriptor> listHeaderDescriptorsSrc = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (messageID.Contains((Int32)definition.MessageId)); });
+           List<MessageHeaderDescriptor> listHeaderDescriptorsSrc = listHeaderDescriptors.FindAll((MessageHeaderDescriptor definition) => { return (messageID.Contains(definition.MessageId)); });
 
             if (listHeaderDescriptorsSrc.Count > 0)
             {
                 byte[] headerBufferSonar = JSFUtils.CreateBufferSonarMessageHeader();
                
-                foreach (MessageHeaderDescriptor pitchRollDataHeaderDescriptor in listHeaderDescriptorsSrc)
+                foreach (MessageHeaderDescriptor headerDescriptor in listHeaderDescriptorsSrc)
                 {
                     SonarMessageHeader sonarMessageHeader;
                     byte[] sonarMessageBlock;
 
                     using (FileStream inFile = File.Open(_strLoadedFileName, FileMode.Open, FileAccess.Read))
                     {
-                        inFile.Seek(pitchRollDataHeaderDescriptor.Offset, SeekOrigin.Begin);
+                        inFile.Seek(headerDescriptor.Offset, SeekOrigin.Begin);
                         JSFUtils.ReadJSFMessage(inFile, out sonarMessageHeader, out sonarMessageBlock, new ReportErrorHandler((result) => { }), headerBufferSonar);
                     }
 
-                    DEVData skewAngle = (DEVData)JSFUtils.GetJSFObject(typeof(DEVData), sonarMessageBlock);
-                    Type jsfType = skewAngle.GetType();
-                    UInt32 msgSrc = UInt32.Parse(jsfType.GetField("MessageSource").GetValue(skewAngle).ToString());
-                    Timestamp timestamp = (Timestamp)jsfType.GetField("Timestamp").GetValue(skewAngle);
+                    DEVData devData = (DEVData)JSFUtils.GetJSFObject(typeof(DEVData), sonarMessageBlock);
+                    Type jsfType = devData.GetType();
+                    UInt32 msgSrc = UInt32.Parse(jsfType.GetField("MessageSource").GetValue(devData).ToString());
+                    Timestamp timestamp = (Timestamp)jsfType.GetField("Timestamp").GetValue(devData);
 
-                    BuildFilterTableBySource(_dictMessageFilterSource, msgSrc);
-                    pitchKeyValue.Add(new KeyValuePair<uint, Tuple<int, uint> >(msgSrc, Tuple.Create<int, UInt32>(pitchRollDataHeaderDescriptor.MessageNumber, timestamp.Time)));
+                    BuildFilterTableBySource(dictMessageFilterSource, msgSrc);
+                    sourceTimes.Add(new KeyValuePair<uint, Tuple<int, uint> >(msgSrc, Tuple.Create<int, UInt32>(headerDescriptor.MessageNumber, timestamp.Time)));
                 }
 
-                foreach (KeyValuePair<uint, bool> item in _dictMessageFilterSource)
+                foreach (KeyValuePair<uint, bool> item in dictMessageFilterSource)
                 {
-                    int i = 0;
-                    List<Tuple<int, UInt32>> pitch1 = new List<Tuple<int, UInt32>>();
-                    foreach (KeyValuePair<uint, Tuple<int, UInt32>> pitch in pitchKeyValue)
+                    List<Tuple<int, UInt32>> times = new List<Tuple<int, UInt32>>();
+                    foreach (KeyValuePair<uint, Tuple<int, UInt32>> sourceTime in sourceTimes)
                     {
-                        if (pitch.Key == item.Key)
+                        if (sourceTime.Key == item.Key)
                         {
-                            pitch1.Add(pitch.Value);                                   
+                            times.Add(sourceTime.Value);                                   
                         }
                     }
-                    i = 0;
-                    for (i = 0; i < pitch1.Count - 1; i++)
+                    for (int i = 0; i < times.Count - 1; i++)
                     {                       
-                        int skewAngleDif = (int)(pitch1[i + 1].Item2 - pitch1[i].Item2);
-                        if (skewAngleDif > 1 || skewAngleDif < 0)
+                        int timeDif = (int)(times[i + 1].Item2 - times[i].Item2);
+                        if (timeDif > 1 || timeDif < 0)
                         {
-                            timeDiscontinuityBySrcMessageNumbers.Add(pitch1[i + 1].Item1);                           
-                            Console.Write(pitch1[i + 1].Item1.ToString() + " ");
+                            timeDiscontinuityBySrcMessageNumbers.Add(times[i + 1].Item1);                           
+                            Console.Write(times[i + 1].Item1.ToString() + " ");
                         }
                     }
                 }                
@@ -1089,14 +1082,14 @@ namespace JSFFileViewer
         }
 
         private static Dictionary<UInt32, bool> BuildFilterTableBySource(
-           Dictionary<UInt32, bool> _dictMessageFilterSource, UInt32 src)
+           Dictionary<UInt32, bool> aDictMessageFilterSource, UInt32 aSource)
         {
-            if (!_dictMessageFilterSource.ContainsKey(src))
+            if (!aDictMessageFilterSource.ContainsKey(aSource))
             {
-                _dictMessageFilterSource.Add(src, true);
+                aDictMessageFilterSource.Add(aSource, true);
             }
 
-            return _dictMessageFilterSource;
+            return aDictMessageFilterSource;
         }
     }
 }
