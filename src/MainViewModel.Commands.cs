@@ -24,8 +24,8 @@ namespace JSFFileViewer
             Type type;
             int typeMultiple;            
             int count;
-            short df = jsfData.DataFormat;
-            switch (df)
+            short dataFormat = jsfData.DataFormat;
+            switch (dataFormat)
             {
                 case 0:
                     type = typeof(short);
@@ -386,10 +386,10 @@ namespace JSFFileViewer
 
         public static void AddLogRecord(string aLogMessage)
         {
-            var de = DateTime.Now;
-            string messageFormat = de.Millisecond < 10 ? "{0}:{1}:{2}.00{3} >> {4}" : de.Millisecond < 100 ? "{0}:{1}:{2}.0{3} >> {4}" : "{0}:{1}:{2}.{3} >> {4}";
-            errorLogger.AddLogMessage(string.Format(messageFormat, de.Hour, de.Minute, de.Second, de.Millisecond, aLogMessage));
-            logger.AddLogMessage(string.Format(messageFormat, de.Hour, de.Minute, de.Second, de.Millisecond, aLogMessage));
+            var now = DateTime.Now;
+            string messageFormat = now.Millisecond < 10 ? "{0}:{1}:{2}.00{3} >> {4}" : now.Millisecond < 100 ? "{0}:{1}:{2}.0{3} >> {4}" : "{0}:{1}:{2}.{3} >> {4}";
+            errorLogger.AddLogMessage(string.Format(messageFormat, now.Hour, now.Minute, now.Second, now.Millisecond, aLogMessage));
+            logger.AddLogMessage(string.Format(messageFormat, now.Hour, now.Minute, now.Second, now.Millisecond, aLogMessage));
         }
 
         private void AddErrRecord(string aErrMessage)

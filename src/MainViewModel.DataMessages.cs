@@ -19,7 +19,7 @@ namespace JSFFileViewer
     {
       StringBuilder calStbr = new StringBuilder();
       StringBuilder secondStbr = new StringBuilder();
-      Type t1 = aObject.GetType();
+      Type type = aObject.GetType();
 
       this.DumpTitle(stbr, aTitle);
       string timeStampStr = string.Empty;
@@ -32,7 +32,7 @@ namespace JSFFileViewer
       ushort LSB1 = 0;
       ushort LSB2 = 0;
 
-      foreach (FieldInfo fi in t1.GetFields().OrderBy(f => f.MetadataToken))
+      foreach (FieldInfo fi in type.GetFields().OrderBy(f => f.MetadataToken))
       {
         object value = fi.GetValue(aObject);
 
@@ -82,8 +82,8 @@ namespace JSFFileViewer
         else if (fi.Name == "ValidityFlags")
         {
           ushort val = ushort.Parse(value.ToString());
-          string aStr = val.ToString("X");
-          secondStbr.AppendFormat(fi.Name + " : 0x{0}\r\n", aStr);
+          string strVal = val.ToString("X");
+          secondStbr.AppendFormat(fi.Name + " : 0x{0}\r\n", strVal);
 
           if ((val & 0x0001) == 0x0001)
           {
@@ -296,7 +296,7 @@ namespace JSFFileViewer
         }
       }
 
-      int milliSecond = this.GetMilliSecond(t1, aObject);
+      int milliSecond = this.GetMilliSecond(type, aObject);
       string dateTimeStr;
       this.GetDateTimeString(true, timeStampStr, milliSecond, out dateTimeStr);
       calStbr.Append("Date-Time: " + dateTimeStr + "\r\n");
@@ -308,7 +308,7 @@ namespace JSFFileViewer
           calStbr.AppendLine("Position Y : " + (posY / 1000).ToString() + " m");
           break;
         case 2:
-          Action<string, int> act = (name, nav) =>
+          Action<string, int> appendDegreesMinutes = (name, nav) =>
       {
         if (nav == int.MinValue)
         {
@@ -321,8 +321,8 @@ namespace JSFFileViewer
         float min = rem % 600000;
         calStbr.AppendLine(name + " : " + string.Format("{0} : {1:00.0000}", degree * sign, min / 10000f));
       };
-          act("Longitude", posX);
-          act("Latitude", posY);
+          appendDegreesMinutes("Longitude", posX);
+          appendDegreesMinutes("Latitude", posY);
           break;
         case 3:
           calStbr.AppendLine("Position X : " + (posX / 10).ToString() + " m");
@@ -501,7 +501,6 @@ namespace JSFFileViewer
         ptr = Marshal.OffsetOf(typeof(BathymetricDataMessageType), "AmplitudeScaleFactor");
         o = ptr.ToInt32();
         var AmplitudeScaleFactor = BitConverter.ToSingle(aData, o);
-        ptr = Marshal.OffsetOf(typeof(BathymetricDataMessageType), "Version");
         int offset = Marshal.SizeOf(typeof(BathymetricDataMessageType));
 
         Func<double> getTime = () => TimeToFirstSample + TimeScaleFactor * BitConverter.ToUInt16(aData, offset);
@@ -511,7 +510,7 @@ namespace JSFFileViewer
         Action<byte> dumpSyncFlags = (flag) => this.DumpSyncFlags(stbr, flag);
         Action logPower = () => stbr.AppendLine("Power (W) : " + (BitConverter.ToInt16(aData, offset + 2) / angleScaleFactor / 100d).ToString());
 
-        byte flag1, amplitudeDb;
+        byte flag, amplitudeDb;
         ushort qualFactor;
         byte angleSF;
         switch (format)
@@ -550,14 +549,14 @@ namespace JSFFileViewer
               var temptime = getTime();
               var tempBeam = getBeam();
               var tempAmp = getAmplitude();
-              flag1 = aData[offset++];
+              flag = aData[offset++];
 
-              if ((flag1 & 0x20) != 0x20)
+              if ((flag & 0x20) != 0x20)
               {
                 addValue(temptime, tempBeam, tempAmp);
               }
 
-              dumpSyncFlags(flag1);
+              dumpSyncFlags(flag);
               logPower();
 
               NumOfSamples--;
@@ -574,15 +573,15 @@ namespace JSFFileViewer
               amplitudeDb = aData[offset++];
               var tempAmp = Math.Pow(10, -amplitudeDb / 20.0);
               angleSF = aData[offset++];
-              flag1 = aData[offset++];
+              flag = aData[offset++];
 
-              if ((flag1 & 0x20) != 0x20)
+              if ((flag & 0x20) != 0x20)
               {
                 addValue(temptime, tempBeam, tempAmp);
                 stbr.AppendLine("Angle Accuracy: " + (angleSF * 0.02).ToString() + " °");
               }
 
-              dumpSyncFlags(flag1);
+              dumpSyncFlags(flag);
               logPower();
 
               NumOfSamples--;

@@ -193,8 +193,8 @@ namespace JSFFileViewer
         {
             if (aCommandValues.Contains(aHeader.SonarCommand))
             {
-                Object PingCommand = JSFUtils.GetJSFObject(aCommandType, aData);
-                this.DumpObject(aStringBuilderOutput, aCommandName, PingCommand);
+                Object pingCommand = JSFUtils.GetJSFObject(aCommandType, aData);
+                this.DumpObject(aStringBuilderOutput, aCommandName, pingCommand);
             }
             else
             {
@@ -467,9 +467,9 @@ namespace JSFFileViewer
         {
             foreach (var fi in aObject.GetType().GetFields())
             {
-                string strFiledObject = GetFieldString(aObject, fi);
-                if (strFiledObject != null && strFiledObject != "")
-                    aStringBuilderOutput.Append(strFiledObject + " ");
+                string strFieldObject = GetFieldString(aObject, fi);
+                if (strFieldObject != null && strFieldObject != "")
+                    aStringBuilderOutput.Append(strFieldObject + " ");
             }
         }
 
@@ -859,7 +859,7 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
             string strEnvNewLine = Environment.NewLine;
 
             // StringBuilder array for two object
-            string[] asElementStrRclWfd = { string.Format("{0}{1}: {2}", strEnvNewLine, title1, strEnvNewLine), string.Format("{0}{1}: {2}", strEnvNewLine, title2, strEnvNewLine) };
+            string[] asElementStr = { string.Format("{0}{1}: {2}", strEnvNewLine, title1, strEnvNewLine), string.Format("{0}{1}: {2}", strEnvNewLine, title2, strEnvNewLine) };
 
             // Iterates member variable
             foreach (var fi in type.GetFields())
@@ -889,12 +889,12 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
                         // Two groups of arrays: Detection or Xyz
                         for (Int32 n = 0; n < 2; n++)
                         {
-                            asElementStrRclWfd[n] += (string.Format("{0} : ", fi.Name));
-                            asElementStrRclWfd[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
+                            asElementStr[n] += (string.Format("{0} : ", fi.Name));
+                            asElementStr[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
 
                             for (Int32 i = 0; i < (fieldBufferAttr.Length / 2); i++)
                             {
-                                asElementStrRclWfd[n] += (string.Format("{0}{1}", pI16Array[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
+                                asElementStr[n] += (string.Format("{0}{1}", pI16Array[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
                             }
                         }
                     }
@@ -908,12 +908,12 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
                         //Two groups of arrays: Detection or Xyz
                         for (Int32 n = 0; n < 2; n++)
                         {
-                            asElementStrRclWfd[n] += (string.Format("{0} : ", fi.Name));
-                            asElementStrRclWfd[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
+                            asElementStr[n] += (string.Format("{0} : ", fi.Name));
+                            asElementStr[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
 
                             for (Int32 i = 0; i < (fieldBufferAttr.Length / 2); i++)
                             {
-                                asElementStrRclWfd[n] += (string.Format("{0}{1}", pI32Array[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
+                                asElementStr[n] += (string.Format("{0}{1}", pI32Array[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
                             }
                         }
                     }
@@ -927,12 +927,12 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
                         //Two groups of arrays: Detection or Xyz
                         for (Int32 n = 0; n < 2; n++)
                         {
-                            asElementStrRclWfd[n] += (string.Format("{0} : ", fi.Name));
-                            asElementStrRclWfd[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
+                            asElementStr[n] += (string.Format("{0} : ", fi.Name));
+                            asElementStr[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
 
                             for (Int32 i = 0; i < (fieldBufferAttr.Length / 2); i++)
                             {
-                                asElementStrRclWfd[n] += (string.Format("{0}{1}", pFloatArray[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
+                                asElementStr[n] += (string.Format("{0}{1}", pFloatArray[i + n * (fieldBufferAttr.Length / 2)].ToString(), " "));
                             }
                         }
                     }
@@ -953,8 +953,8 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
                         for (Int32 n = 0; n < 2; n++)
                         {
                             string strByte = "";
-                            asElementStrRclWfd[n] += (string.Format("{0} : ", fi.Name));
-                            asElementStrRclWfd[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
+                            asElementStr[n] += (string.Format("{0} : ", fi.Name));
+                            asElementStr[n] += (string.Format("{0}[{1}]{2}", fieldBufferAttr.ElementType.Name.ToString(), (fieldBufferAttr.Length / 2), strEnvNewLine));
 
                             for (Int32 i = 0; i < (fieldBufferAttr.Length / 2); i++)
                             {
@@ -981,20 +981,20 @@ private void DumpObject(StringBuilder aStringBuilderOutput, string aTitle, Objec
 
                             }
 
-                            asElementStrRclWfd[n] += strByte;
+                            asElementStr[n] += strByte;
 
                         }
                     }
 
                     gchHandle.Free();
 
-                    asElementStrRclWfd[0] += strEnvNewLine;
-                    asElementStrRclWfd[1] += strEnvNewLine;
+                    asElementStr[0] += strEnvNewLine;
+                    asElementStr[1] += strEnvNewLine;
                 }
             }
 
             //Append text of data to StringBuilder instance.
-            stbr.AppendLine(asElementStrRclWfd[0] + asElementStrRclWfd[1]);
+            stbr.AppendLine(asElementStr[0] + asElementStr[1]);
 
         }
 

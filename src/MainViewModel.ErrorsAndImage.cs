@@ -60,8 +60,8 @@ namespace JSFFileViewer
                             itemBuffer = SkipKongsbergHeader(ref header, itemBuffer);
                             SonarMessageStatus status = (SonarMessageStatus)JSFUtils.GetJSFObject(typeof(SonarMessageStatus), itemBuffer);
                             int overflowCount = Convert.ToInt32(overflow.GetValue(status));
-                            byte sbpa = Convert.ToByte(sbPwrAmpTest.GetValue(status));
-                            byte health_temp = Convert.ToByte(healthTemp.GetValue(status));
+                            byte sbPowerAmpTest = Convert.ToByte(sbPwrAmpTest.GetValue(status));
+                            byte temperatureStatus = Convert.ToByte(healthTemp.GetValue(status));
                             int errStatus = Convert.ToInt32(errorAlerts.GetValue(status));
 
                             if (prevOverflowCount != overflowCount)
@@ -72,10 +72,10 @@ namespace JSFFileViewer
                                 }
                                 prevOverflowCount = overflowCount;
                             }
-                            if (prevSbPowerAmpTest == null || (prevSbPowerAmpTest != sbpa))
+                            if (prevSbPowerAmpTest == null || (prevSbPowerAmpTest != sbPowerAmpTest))
                             { 
-                                prevSbPowerAmpTest = sbpa;
-                                if ((sbpa & 1) == 1)
+                                prevSbPowerAmpTest = sbPowerAmpTest;
+                                if ((sbPowerAmpTest & 1) == 1)
                                 {
                                     AddErrRecord(errMsgPrefix + "SB Power amp feedback on channel 0 test failed.");
                                 }
@@ -104,26 +104,26 @@ namespace JSFFileViewer
                                     AddErrRecord(errMsgPrefix + "Temperature sensor failure suspected.");
                                 }
                             }
-                            if (prevHealthTemp == null || prevHealthTemp != health_temp)
+                            if (prevHealthTemp == null || prevHealthTemp != temperatureStatus)
                             {
-                                prevHealthTemp = health_temp;
-                                if ((health_temp & 2) == 2)
+                                prevHealthTemp = temperatureStatus;
+                                if ((temperatureStatus & 2) == 2)
                                 {
                                     AddErrRecord(errMsgPrefix + "Temperature is below minimum possible value.");
                                 }
-                                else if ((health_temp & 4) == 4)
+                                else if ((temperatureStatus & 4) == 4)
                                 {
                                     AddErrRecord(errMsgPrefix + "Temperature is below recommended value.");
                                 }
-                                else if ((health_temp & 8) == 8)
+                                else if ((temperatureStatus & 8) == 8)
                                 {
                                     AddErrRecord(errMsgPrefix + "Temperture is above recommended value.");
                                 }
-                                else if ((health_temp & 16) == 16)
+                                else if ((temperatureStatus & 16) == 16)
                                 {
                                     AddErrRecord(errMsgPrefix + "Temperature is too high.");
                                 }
-                                else if ((health_temp & 32) == 32)
+                                else if ((temperatureStatus & 32) == 32)
                                 {
                                     AddErrRecord(errMsgPrefix + "Temperature in above maximum possible value.");
                                 }
@@ -259,10 +259,10 @@ namespace JSFFileViewer
 
             JSFData message = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), itemBuffer);
 
-            double[] sphericalSpreadingCorrection;
+            double[] samples;
             try
             {
-                sphericalSpreadingCorrection = GetSamplesFromAcousticMessage(itemBuffer, message);
+                samples = GetSamplesFromAcousticMessage(itemBuffer, message);
             }
             catch (Exception ex)
             {
@@ -270,38 +270,38 @@ namespace JSFFileViewer
                 return;
             }
 
-            double sampleMin = sphericalSpreadingCorrection.Min();
-            double sampleMax = sphericalSpreadingCorrection.Max();
+            double sampleMin = samples.Min();
+            double sampleMax = samples.Max();
             int width = _bitmapGraphicalMessageData.PixelWidth;
             int height = _bitmapGraphicalMessageData.PixelHeight;
             XWidth = _bitmapGraphicalMessageData.Width;
             double range = sampleMax - sampleMin;
             double sampleMultiplier = range < 1e-06 ? 0 : (height - 1) / range;
-            double samplesPerPixel = (width - 1) / (double)sphericalSpreadingCorrection.Length;
+            double samplesPerPixel = (width - 1) / (double)samples.Length;
 
             byte[] bufferPixel = new byte[width * height * 4];
-            List<int> pingNumbers = new List<int>();
+            List<int> sampleNumbers = new List<int>();
             int lastX = -1;
             double high = 0;
             double low = double.MaxValue;
-            for (int i = 0; i < sphericalSpreadingCorrection.Length; i++)
+            for (int i = 0; i < samples.Length; i++)
             {
                 int x = (int)(samplesPerPixel * i);
                 if (lastX != x)
                 {
-                    pingNumbers.Add(i);
-                    if (sphericalSpreadingCorrection[i] > high)
+                    sampleNumbers.Add(i);
+                    if (samples[i] > high)
                     {
-                        high = sphericalSpreadingCorrection[i];
+                        high = samples[i];
                     }
-                    if (sphericalSpreadingCorrection[i] < low)
+                    if (samples[i] < low)
                     {
-                        low = sphericalSpreadingCorrection[i];
+                        low = samples[i];
                     }
                 }
                 lastX = x;
 
-                int sampleHeight = (height - 1) - (int)(sampleMultiplier * (sphericalSpreadingCorrection[i] - sampleMin));
+                int sampleHeight = (height - 1) - (int)(sampleMultiplier * (samples[i] - sampleMin));
 
                 int pixelPos = 4 * (x + sampleHeight * width);
                 bufferPixel[pixelPos] = 127;
@@ -316,34 +316,34 @@ namespace JSFFileViewer
             Size numberSize = new Size(ftBoldNumber.Width, dotText.Height);
                 
             AddYLegend(high, low, numberSize);
-            AddXLegend(dotSize, numberSize, pingNumbers);
+            AddXLegend(dotSize, numberSize, sampleNumbers);
 
             _bitmapGraphicalMessageData.WritePixels(new Int32Rect(0, 0, width, height), bufferPixel, width * 4, 0, 0);
         }
 
-        private void AddXLegend(Size dotSize, Size numberSize, List<int> pingNumbers)
+        private void AddXLegend(Size dotSize, Size numberSize, List<int> sampleNumbers)
         {
             int imgWidth = _bitmapGraphicalMessageData.PixelWidth;
             int imgHeight = _bitmapGraphicalMessageData.PixelHeight;
             double floatDivision = (double)imgWidth / dotSize.Width;
             int intDivision = (int)Math.Round(floatDivision);
-            double pingNumberDivision = pingNumbers.Count / floatDivision;
+            double sampleNumberDivision = sampleNumbers.Count / floatDivision;
             double whiteDotNumberFactor = numberSize.Width / dotSize.Width;
             string ret = "";
-            int pingNumber = 0;
+            int sampleNumber = 0;
             for (int i = 0; i < intDivision; i++)
             {
                 if (i % 40 == 0)
                 {
-                    pingNumber = (int)Math.Round(i * pingNumberDivision);
+                    sampleNumber = (int)Math.Round(i * sampleNumberDivision);
                     string txt;
-                    if (pingNumber < pingNumbers.Count)
+                    if (sampleNumber < sampleNumbers.Count)
                     {
-                        txt = pingNumbers[pingNumber].ToString();
+                        txt = sampleNumbers[sampleNumber].ToString();
                     }
                     else
                     {
-                        txt = pingNumbers.Last().ToString();
+                        txt = sampleNumbers.Last().ToString();
                     }
                     if (i > 0)
                     {
@@ -353,7 +353,7 @@ namespace JSFFileViewer
                     }
                     else
                     {
-                        ret += "|" + pingNumbers[0].ToString();
+                        ret += "|" + sampleNumbers[0].ToString();
                     }
                 }
                 else
@@ -399,8 +399,8 @@ namespace JSFFileViewer
         /// <param name="nanoseconds">fractional seconds</param>
         private void GetTimeInSeconds(uint timeSince1970, uint nanoseconds, out double time)
         { 
-            DateTime jsTime=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
-            long startTick = jsTime.Ticks;// Gets the number of ticks that represent the date and time of this instance.
+            DateTime epoch=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
+            long startTick = epoch.Ticks;// Gets the number of ticks that represent the date and time of this instance.
             time = startTick/10000000;
             double nanoSecond = nanoseconds * Math.Pow(10, -9);
             time = time + (timeSince1970 + nanoSecond);
@@ -411,11 +411,11 @@ namespace JSFFileViewer
         /// <param name="timestamp100ns">time stamp in units of 100 nanoseconds</param>
         private void GetTimeInSeconds(long timestamp100ns, out double time)
         {
-            DateTime jsTime=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
-            long startTick = jsTime.Ticks;// Gets the number of ticks that represent the date and time of this instance.
+            DateTime epoch=new DateTime(1970, 1, 1,0,0,0,0);// January 1, 1970
+            long startTick = epoch.Ticks;// Gets the number of ticks that represent the date and time of this instance.
             time = startTick/10000000;
-            double tick1 = timestamp100ns * Math.Pow(10, -7);
-            time = time + tick1;
+            double seconds = timestamp100ns * Math.Pow(10, -7);
+            time = time + seconds;
         }
     }
 }

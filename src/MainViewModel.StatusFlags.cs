@@ -10,9 +10,6 @@ using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Win32;
 
-#pragma warning disable CS0169
-#pragma warning disable CS0649
-#pragma warning disable CS0414
 namespace JSFFileViewer
 {
 	public partial class MainViewModel : ViewModelBase
@@ -28,7 +25,6 @@ namespace JSFFileViewer
 			byte storage = aData[39];
 			byte temperatureStatus = aData[40];
 			byte timeStatus = aData[41];
-			byte deprecatedReserved = aData[52];
 
 			short[] lastError = new short[10];
 
@@ -143,15 +139,14 @@ namespace JSFFileViewer
 			{
 				for (int j = 0; j < 2; j++)
 				{
-					int l = i;
 					if (j == 0)
 					{
-						flag = (byte)(serialPortStates[l] & 0x0F);
+						flag = (byte)(serialPortStates[i] & 0x0F);
 						k = k + 1;
 					}
 					else
 					{
-						flag = (byte)((serialPortStates[l] & 0xF0) >> 4);
+						flag = (byte)((serialPortStates[i] & 0xF0) >> 4);
 						k = k + 1;
 					}
 					stbr.Append("Port: " + k.ToString() + "\tserial status: " + flag.ToString() + "\r\n");
@@ -470,6 +465,3 @@ namespace JSFFileViewer
 		}
 	}
 }
-#pragma warning restore CS0169
-#pragma warning restore CS0649
-#pragma warning restore CS0414
