@@ -86,9 +86,9 @@ namespace JSFFileViewer
                     }
                 };
 
-                switch (aChartType.MessageId)
+                switch ((SonarMessageId)aChartType.MessageId)
                 {
-                    case 80:
+                    case SonarMessageId.SONAR_MESSAGE_SAMPLES:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [80-JSFData] Time(MessageCount)";
@@ -214,7 +214,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 86:
+                    case SonarMessageId.SONAR_MESSAGE_SAS_DATA:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [86-SASData] Time(MessageCount)";
@@ -275,7 +275,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2020:
+                    case SonarMessageId.DEVICE_MESSAGE_PITCH_ROLL:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2020-DEVData (PitchRollData)] Time(MessageCount)";
@@ -301,7 +301,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2060:
+                    case SonarMessageId.DEVICE_MESSAGE_PRESSURE:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2060-DEVPressure (PressureSensor)] Time(MessageCount)";
@@ -327,7 +327,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2071:
+                    case SonarMessageId.DEVICE_MESSAGE_REFLECTION_COEFFICIENT:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2071-Reflection Coefficient (DEVReflectionCoefficientType)] Time(MessageCount)";
@@ -353,7 +353,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2080:
+                    case SonarMessageId.DEVICE_MESSAGE_DOPPLER_VELOCITY_LOG:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2080-DEVDVL (DoplerVelocityLog)] Time(MessageCount)";
@@ -379,7 +379,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2081:
+                    case SonarMessageId.DEVICE_MESSAGE_ET_DOPPLER_VELOCITY_LOG:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2081-ETDEVDVL (DoplerVelocityLog)] Time(MessageCount)";
@@ -405,7 +405,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 2090:
+                    case SonarMessageId.DEVICE_MESSAGE_SITUATION:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [2090-DEVSituation (Situation)] Time(MessageCount)";
@@ -431,7 +431,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3000:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_DATA:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3000- Bathymetric Data] Time(MessageCount)";
@@ -458,7 +458,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3001:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_ATTITUDE:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3001- Bathymetric Attitude] Time(MessageCount)";
@@ -485,7 +485,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3002:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_PRESSURE:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3002- Bathymetric Pressure] Time(MessageCount)";
@@ -512,7 +512,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3003:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_ALTITUDE:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3003- Bathymetric Altitude] Time(MessageCount)";
@@ -539,7 +539,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3004:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_POSITION:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3004- Bathymetric Position] Time(MessageCount)";
@@ -566,7 +566,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3005:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_STATUS:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [3005- Bathymetric Status] Time(MessageCount)";
@@ -593,11 +593,11 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 3006:
-                    case 3007:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY:
+                    case SonarMessageId.BATHYMETRIC_MESSAGE_ATTITUDE_QUALITY:
                         if ("- Time -".Equals(aChartField.Name))
                         {
-                            if (aChartType.MessageId == 3006)
+                            if (aChartType.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY)
                                 chartData.Title = "Plot: [3006- Bathymetric Position, Attitude, and Error Metrics] Time(MessageCount)";
                             else
                                 chartData.Title = "Plot: [3007- Bathymetric Attitude and Error Metrics] Time(MessageCount)";
@@ -605,7 +605,7 @@ namespace JSFFileViewer
                         }
                         else
                         {
-                            if (aChartType.MessageId == 3006)
+                            if (aChartType.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY)
                                 chartData.Title = string.Format("Plot: [3006- Bathymetric Position, Attitude, and Error Metrics] {0}(Time)", aChartField.Name);
                             else
                                 chartData.Title = string.Format("Plot: [3007- Bathymetric Attitude and Error Metrics] {0}(Time)", aChartField.Name);
@@ -614,7 +614,7 @@ namespace JSFFileViewer
                             chartData.LabelY = aChartField.DisplayName;
                             chartData.Values = new List<ChartPoint>();
                             FieldInfo fieldInfo = typeof(PositionAttitudeAndQualityMessageType).GetField(aChartField.Name);
-                            if (aChartType.MessageId == 3007)
+                            if (aChartType.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_ATTITUDE_QUALITY)
                                 fieldInfo = typeof(AttitudeAndQualityMessageType).GetField(aChartField.Name);
 
                             foreach (MessageHeaderDescriptor mhd in listMessageHeaderDescriptors)
@@ -624,7 +624,7 @@ namespace JSFFileViewer
 
                                 double dValue = 0;
                                 double dbTime = 0;
-                                if (aChartType.MessageId == 3006)
+                                if (aChartType.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY)
                                 {
                                     PositionAttitudeAndQualityMessageType jsfData = (PositionAttitudeAndQualityMessageType)JSFUtils.GetJSFObject(typeof(PositionAttitudeAndQualityMessageType), bytesSonarMessage);
                                     dValue = Convert.ToDouble(fieldInfo.GetValue(jsfData));
@@ -641,22 +641,22 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 11000:
-                    case 11006:
+                    case SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA:
+                    case SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA_SNIPPETS:
                         if ("- Time -".Equals(aChartField.Name))
                         {
-                            if (11000 == aChartType.MessageId)
+                            if ((int)SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA == aChartType.MessageId)
                                 chartData.Title = "Plot: [11000- MB Beam Data] Time(MessageCount)";
-                            if (11006 == aChartType.MessageId)
+                            if ((int)SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA_SNIPPETS == aChartType.MessageId)
                                 chartData.Title = "Plot: [11006- MB Beam Snippet Data] Time(MessageCount)";
                             
                             createPlotFromTime100ns();
                         }
                         else
                         {
-                            if (11000 == aChartType.MessageId)
+                            if ((int)SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA == aChartType.MessageId)
                                 chartData.Title = string.Format("Plot: [11000- MB Beam Data] {0}(Time)", aChartField.Name);
-                            if (11006 == aChartType.MessageId)
+                            if ((int)SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA_SNIPPETS == aChartType.MessageId)
                                 chartData.Title = string.Format("Plot: [11006- MB Beam Snippet Data] {0}(Time)", aChartField.Name);
                             
                             chartData.LabelX = "Time (sec)";
@@ -677,7 +677,7 @@ namespace JSFFileViewer
                             }
                         }
                         break;
-                    case 11001:
+                    case SonarMessageId.MULTIBEAM_MESSAGE_PHASED_ARRAY_DATA:
                         if ("- Time -".Equals(aChartField.Name))
                         {
                             chartData.Title = "Plot: [11001- Phased Array Data] Time(MessageCount)";

@@ -45,122 +45,122 @@ namespace JSFFileViewer
                 DumpAllDeviceMessagesFlags(aData, stbr);
             }
 
-            switch (messageId)
+            switch ((SonarMessageId)messageId)
             {
-                case 40:
+                case SonarMessageId.SONAR_MESSAGE_STATUS:
                     byte[] status = SkipKongsbergHeader(ref aHeader, aData);
                     DumpObject(stbr, name, JSFUtils.GetJSFObject(typeof(SonarMessageStatus), status));
                     DumpSonarMessageSystemStatusFlags(status, stbr);
                     break;
-                case 80:
+                case SonarMessageId.SONAR_MESSAGE_SAMPLES:
                     DumpSonarDataMessage(stbr, "SONAR_MESSAGE_DATA", getObject(typeof(JSFData)));
                     break;
-                case 86:
+                case SonarMessageId.SONAR_MESSAGE_SAS_DATA:
                     DumpObject(stbr, name, getObject(typeof(SASData)));
                     break;
-                case 426:
+                case SonarMessageId.SONAR_MESSAGE_FILE_TIMESTAMP:
                     DumpTimeStampObject(stbr, name, (Timestamp)getObject(typeof(Timestamp)));
                     break;
-                case 1002:
+                case SonarMessageId.SONAR_MESSAGE_PING_COMPLETED:
                     DumpSonarCommand(stbr, name, typeof(PingCompletedMessage), _sonarCommandsWithData, aHeader, aData);
                     break;
-                case 1022:
+                case SonarMessageId.SONAR_MESSAGE_PING_COMPLETED_METADATA:
                     DumpSonarCommand(stbr, name, typeof(PingCompletedMessageMetadata), _sonarCommandsWithData, aHeader, aData);
                     break;
-                case 2002:
+                case SonarMessageId.DEVICE_MESSAGE_NMEA_STRING:
                     DumpString(stbr, name, aData, devDataSize);
                     break;
-                case 2020:
+                case SonarMessageId.DEVICE_MESSAGE_PITCH_ROLL:
                     DumpObject(stbr, name, getDevicePayload(typeof(PitchRollData)));
                     DumpPitchRollValidityFlags(aData, stbr);
                     break;
-                case 2060:
+                case SonarMessageId.DEVICE_MESSAGE_PRESSURE:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVPressure)));
                     DumpValidityFlags_DevPressureData(aData, stbr);
                     break;
-                case 2071:
+                case SonarMessageId.DEVICE_MESSAGE_REFLECTION_COEFFICIENT:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVReflectionCoefficientType)));
                     break;
-                case 2080:
+                case SonarMessageId.DEVICE_MESSAGE_DOPPLER_VELOCITY_LOG:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVDVL)));
                     DumpDopplerLogFlags(aData, stbr);
                     break;
-                case 2081:
+                case SonarMessageId.DEVICE_MESSAGE_ET_DOPPLER_VELOCITY_LOG:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVETDVLType)));
                     DumpValdeNexDVLFlagsAndStatus(aData, stbr);
                     break;
-                case 2090:
+                case SonarMessageId.DEVICE_MESSAGE_SITUATION:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVSituation)));
                     DumpSituationMessageFlags(aData, stbr);
                     break;
-                case 2091:
+                case SonarMessageId.DEVICE_MESSAGE_COMPOSITE_SITUATION:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVCompositeSituationType)));
                     DumpSituationMessageFlags2(aData, stbr);
                     break;
-                case 2092:
+                case SonarMessageId.DEVICE_MESSAGE_SITUATION_LIST:
                     DumpTitle(stbr, name);
                     DumpSituation(aData, stbr, aHeader.Version, devDataSize);
                     break;
-                case 2100:
+                case SonarMessageId.DEVICE_MESSAGE_CABLE_COUNTER:
                     DumpObject(stbr, name, getObject(typeof(SonarMessageCableCounter)));
                     DumpSonarCableCounterFlags(aData, stbr);
                     break;
-                case 3000:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_DATA:
                     BathymetricDataMessageType bathy = (BathymetricDataMessageType)getObject(typeof(BathymetricDataMessageType));
                     DumpObject(stbr, name, bathy);
                     DumpBathyData(aData, stbr, bathy.Version, bathy.NumberOfSamples);
                     break;
-                case 3001:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_ATTITUDE:
                     DumpObject(stbr, name, getObject(typeof(AttitudeMessageType)));
                     DumpBathyAttitudeFlags(aData, stbr);
                     break;
-                case 3002:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_PRESSURE:
                     DumpObject(stbr, name, getObject(typeof(PressureMessageType)));
                     DumpBathyPressureFlags(aData, stbr);
                     break;
-                case 3003:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_ALTITUDE:
                     DumpObject(stbr, name, getObject(typeof(AltitudeMessageType)));
                     DumpBathyAltitudeFlags(aData, stbr);
                     break;
-                case 3004:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_POSITION:
                     DumpObject(stbr, name, getObject(typeof(PositionMessageType)));
                     DumpBathyPositionFlags(aData, stbr);
                     break;
-                case 3005:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_STATUS:
                     DumpObject(stbr, name, getObject(typeof(StatusMessageType)));
                     DumpBathyStatusFlags(aData, stbr);
                     break;
-                case 3006:
-                case 3007:
-                    Type qualityType = messageId == 3006 ? typeof(PositionAttitudeAndQualityMessageType) : typeof(AttitudeAndQualityMessageType);
+                case SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY:
+                case SonarMessageId.BATHYMETRIC_MESSAGE_ATTITUDE_QUALITY:
+                    Type qualityType = messageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_POSITION_ATTITUDE_QUALITY ? typeof(PositionAttitudeAndQualityMessageType) : typeof(AttitudeAndQualityMessageType);
                     DumpObject(stbr, name, getObject(qualityType));
                     DumpBathyPositionAttitudeAndQualityFlag(aData, stbr, qualityType);
                     break;
-                case 9004:
+                case SonarMessageId.DISCOVER_MESSAGE_EVENT_MARK:
                     DumpObject(stbr, name, getObject(typeof(DiscoverIIGeneralPrefix)));
                     DisplayEventMarkMessage9004(stbr, aData);
                     break;
-                case 11000:
-                case 11006:
+                case SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA:
+                case SonarMessageId.MULTIBEAM_MESSAGE_BEAM_DATA_SNIPPETS:
                     DumpMultiBeamObject(stbr, name, getObject(typeof(BeamData)));
                     break;
-                case 11001:
+                case SonarMessageId.MULTIBEAM_MESSAGE_PHASED_ARRAY_DATA:
                     DumpMultiBeamObject(stbr, name, getObject(typeof(PhasedArrayData)));
                     break;
-                case 11002:
+                case SonarMessageId.MULTIBEAM_MESSAGE_SENSOR_PORT_CONFIGURATION:
                     DumpSensorPortConfigurationObject(stbr, name, getObject(typeof(SensorPortConfiguration)));
                     break;
-                case 11003:
+                case SonarMessageId.MULTIBEAM_MESSAGE_SENSOR_DRIVER:
                     DumpSensorDriverObject(stbr, name, getObject(typeof(SensorDriver)));
                     break;
-                case 11004:
+                case SonarMessageId.MULTIBEAM_MESSAGE_TRIGGER_LINE_CONFIGURATION:
                     DumpTriggerLineConfiguration(stbr, aData, name);
                     break;
-                case 11005:
+                case SonarMessageId.MULTIBEAM_MESSAGE_VERSION_ITEM:
                     DumpTitle(stbr, name);
                     DumpVersionItemObject(stbr, getObject(typeof(VersionItem)));
                     break;
-                case 11007:
+                case SonarMessageId.MULTIBEAM_MESSAGE_ARRAY_INFORMATION:
                     DumpTitle(stbr, name);
                     DumpArrayInformation(stbr, getObject(typeof(ArrayInformation)), "DetectionInfo02", "Xyz88");
                     break;

@@ -742,7 +742,7 @@ namespace JSFFileViewer
             {
                 if (dictTypeFilter.ContainsKey(fi.FieldType))
                 {
-                    if (aChartType.MessageId == 2071)
+                    if (aChartType.MessageId == (int)SonarMessageId.DEVICE_MESSAGE_REFLECTION_COEFFICIENT)
                     {
                         if (fi.Name == "altitudeMilliseconds")
                         {
@@ -993,7 +993,7 @@ namespace JSFFileViewer
                                 JSFUtils.ReadJSFMessage(inFile, out sonarMessageHeader, out sonarMessageBlock, new ReportErrorHandler((result) => { }), headerBufferSonar);
                             }
                         
-                            if (headerDescriptor.MessageId == 80)
+                            if (headerDescriptor.MessageId == (int)SonarMessageId.SONAR_MESSAGE_SAMPLES)
                             {
                                 var jsf = (JSFData)JSFUtils.GetJSFObject(typeof(JSFData), sonarMessageBlock);
                                 Type jsfType = jsf.GetType();
@@ -1001,7 +1001,7 @@ namespace JSFFileViewer
                                 double seconds = Int32.Parse(jsfType.GetField("TimeSince1970").GetValue(jsf).ToString()) + GetMilliSecond(jsfType, jsf)/1000.0;
                                 times.Add(Tuple.Create<int, double>(headerDescriptor.MessageNumber, seconds));
                             }
-                            if (headerDescriptor.MessageId == 3000)
+                            if (headerDescriptor.MessageId == (int)SonarMessageId.BATHYMETRIC_MESSAGE_DATA)
                             {
                                 UInt32 timeSince1970 = BitConverter.ToUInt32(sonarMessageBlock, 0);
                                 UInt32 nanoseconds = BitConverter.ToUInt32(sonarMessageBlock, 4);
