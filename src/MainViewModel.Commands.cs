@@ -265,7 +265,7 @@ namespace JSFFileViewer
                     {
                         using (FileStream fsread = File.Open(_strLoadedFileName, FileMode.Open, FileAccess.Read))
                         {
-                            fsread.Seek((long)currentNavigationMessage.Offset, SeekOrigin.Begin);
+                            fsread.Seek(currentNavigationMessage.Offset, SeekOrigin.Begin);
                             JSFUtils.ReadJSFMessage(fsread, out header, out data, (errMsg) => AddLogRecord(errMsg), rdBuffer);
                         }
 

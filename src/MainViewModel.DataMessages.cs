@@ -334,7 +334,7 @@ namespace JSFFileViewer
           break;
       }
 
-      double slantRange = ((double)samples * timeScaleFactor * 750) / 1000000000;
+      double slantRange = (samples * timeScaleFactor * 750) / UnitUtil.SecondsToNanoseconds;
       calStbr.AppendLine("Nominal slant range  : " + slantRange.ToString() + " m");
 
       stbr.AppendLine(calStbr.ToString());

@@ -325,7 +325,7 @@ namespace JSFFileViewer
         {
             int imgWidth = _bitmapGraphicalMessageData.PixelWidth;
             int imgHeight = _bitmapGraphicalMessageData.PixelHeight;
-            double floatDivision = (double)imgWidth / dotSize.Width;
+            double floatDivision = imgWidth / dotSize.Width;
             int intDivision = (int)Math.Round(floatDivision);
             double sampleNumberDivision = sampleNumbers.Count / floatDivision;
             double whiteDotNumberFactor = numberSize.Width / dotSize.Width;

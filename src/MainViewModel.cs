@@ -616,9 +616,9 @@ namespace JSFFileViewer
 
             foreach (MessageHeaderDescriptor desc in aMessageHeaderDescriptors)
             {
-                if (!filterTable.ContainsKey((int)desc.MessageId))
+                if (!filterTable.ContainsKey(desc.MessageId))
                 {
-                    filterTable.Add((int)desc.MessageId, true);
+                    filterTable.Add(desc.MessageId, true);
                 }
             }
 
@@ -638,9 +638,9 @@ namespace JSFFileViewer
 
             foreach (MessageHeaderDescriptor desc in aMessageHeaderDescriptors)
             {
-                if (!filterTable.ContainsKey((int)desc.SubSystem))
+                if (!filterTable.ContainsKey(desc.SubSystem))
                 {
-                    filterTable.Add((int)desc.SubSystem, true);
+                    filterTable.Add(desc.SubSystem, true);
                 }
             }
 
@@ -660,9 +660,9 @@ namespace JSFFileViewer
 
             foreach (MessageHeaderDescriptor desc in aMessageHeaderDescriptors)
             {
-                if (!filterTable.ContainsKey((int)desc.Channel))
+                if (!filterTable.ContainsKey(desc.Channel))
                 {
-                    filterTable.Add((int)desc.Channel, true);
+                    filterTable.Add(desc.Channel, true);
                 }
             }
 

@@ -15,7 +15,7 @@ namespace JSFFileViewer.Tests
         public static byte[] Message(short aMessageId, byte aSubSystem, byte aChannel, params byte[][] aData)
         {
             byte[] data = aData.SelectMany(d => d).ToArray();
-            var header = new SonarMessageHeader { StartOfMessage = 0x1601, SonarMessage = aMessageId, SubSystem = aSubSystem, Channel = aChannel, ByteCount = (uint)data.Length };
+            var header = new SonarMessageHeader { StartOfMessage = JSFUtils.SONAR_MESSAGE_START, SonarMessage = aMessageId, SubSystem = aSubSystem, Channel = aChannel, ByteCount = (uint)data.Length };
             return Bytes(header).Concat(data).ToArray();
         }
 
