@@ -46,6 +46,33 @@ namespace JSFFileViewer.Tests
         }
 
         [Fact]
+        public void Discontinuities_MarkTheMessageAfterAJumpInPingNumberOrTime()
+        {
+            Func<int, uint, byte[]> sonar = (time, ping) =>
+            {
+                byte[] header = new byte[240];
+                BitConverter.GetBytes(time).CopyTo(header, 0);
+                BitConverter.GetBytes(ping).CopyTo(header, 8);
+                return header;
+            };
+            Func<uint, byte[]> device = (time) => JsfFile.Bytes(new DEVData { Timestamp = new Timestamp { Time = time }, MessageSource = 3 });
+            var vm = JsfFile.Load(JsfFile.Write(
+                JsfFile.Message(80, 20, 0, sonar(100, 1)),
+                JsfFile.Message(80, 20, 0, sonar(101, 2)),
+                JsfFile.Message(80, 20, 0, sonar(105, 4)),
+                JsfFile.Message(2002, 0, 0, device(10)),
+                JsfFile.Message(2002, 0, 0, device(20))));
+
+            // The load stops at the WPF list view here, before its scan: the scan runs as the load calls it
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(MainViewModel).GetMethod("FindTimePingDiscontinuity", flags).Invoke(vm, new[] { typeof(MainViewModel).GetField("_dictMessageFilterSS", flags).GetValue(vm) });
+
+            var marked = new[] { "pingDiscontinuityMessageNumbers", "timeDiscontinuityBySSMessageNumbers", "timeDiscontinuityBySrcMessageNumbers" }
+                .Select(name => (System.Collections.Generic.List<int>)typeof(MainViewModel).GetField(name, flags).GetValue(vm)).Select(numbers => numbers.ToArray());
+            Assert.Equal(new[] { new[] { 2 }, new[] { 2 }, new[] { 4 } }, marked);
+        }
+
+        [Fact]
         public void PitchRoll_ShowsDeviceHeaderFlagsAndScaledValues()
         {
             var pitchRoll = new PitchRollData { AccelerationX = 1000, AccelerationY = 7, Pitch = 100, Heading = 4500, Flags = 0x0241, Yaw = 9000 };
