@@ -432,11 +432,11 @@ namespace JSFFileViewer
           case 5:
             if (formatNumber <= 2)
             {
-              double yVal2 = BitConverter.ToDouble(aData, offset);
-              stbr.AppendLine("X: " + yVal2.ToString());
-              offset += 8;
               double xVal2 = BitConverter.ToDouble(aData, offset);
-              stbr.AppendLine("Y: " + xVal2.ToString());
+              stbr.AppendLine("X: " + xVal2.ToString());
+              offset += 8;
+              double yVal2 = BitConverter.ToDouble(aData, offset);
+              stbr.AppendLine("Y: " + yVal2.ToString());
               offset += 8;
             }
             else
