@@ -95,7 +95,7 @@ namespace JSFFileViewer
                     break;
                 case SonarMessageId.DEVICE_MESSAGE_COMPOSITE_SITUATION:
                     DumpObject(stbr, name, getDevicePayload(typeof(DEVCompositeSituationType)));
-                    DumpSituationMessageFlags2(aData, stbr);
+                    DumpCompositeSituationMessageFlags(aData, stbr);
                     break;
                 case SonarMessageId.DEVICE_MESSAGE_SITUATION_LIST:
                     DumpTitle(stbr, name);

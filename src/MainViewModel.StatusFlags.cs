@@ -304,9 +304,9 @@ namespace JSFFileViewer
 
 
 		/// <summary>
-		/// Dump Situation Message Flags 2
+		/// Dump Composite Situation Message Flags
 		/// </summary>
-		private void DumpSituationMessageFlags2(byte[] aData, StringBuilder stbr)
+		private void DumpCompositeSituationMessageFlags(byte[] aData, StringBuilder stbr)
 		{
 			int messageHeaderOffset = Marshal.SizeOf(typeof(DEVData));
 
