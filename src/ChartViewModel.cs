@@ -12,7 +12,7 @@ namespace JSFFileViewer
     public class ChartViewModel : ViewModelBase
     {
         private int endRange;
-        int startRange = 1;
+        int startRange = 0;
 
         /// <summary>
         /// Title of the plot
@@ -236,6 +236,7 @@ namespace JSFFileViewer
         internal void SetChartPoints(IEnumerable<ChartPoint> aChartPoints)
         {
             _listChartPoints = new List<ChartPoint>(aChartPoints);
+            startRange = 0;
             endRange = _listChartPoints.Count;
             CalculateMinMax();
             BuildChannelToColorMap();
@@ -322,7 +323,7 @@ namespace JSFFileViewer
 
             for (int i=startRange; i<endRange; i++)
             {
-                double x = _listChartPoints[i-1].Point.X;
+                double x = _listChartPoints[i].Point.X;
                 if (xMin > x)
                 {
                     xMin = x;
@@ -332,7 +333,7 @@ namespace JSFFileViewer
                     xMax = x;
                 }
 
-                double y = _listChartPoints[i-1].Point.Y;
+                double y = _listChartPoints[i].Point.Y;
                 if (yMin > y)
                 {
                     yMin = y;
@@ -405,9 +406,9 @@ namespace JSFFileViewer
                 {
                     startRange = (int)(_listChartPoints.Count - 0.07 * _listChartPoints.Count);
                 }
-                if (startRange < 1)
+                if (startRange < 0)
                 {
-                    startRange = 1;
+                    startRange = 0;
                 }
                 if (endRange < 1)
                 {
@@ -420,21 +421,21 @@ namespace JSFFileViewer
             {
 
                 startRange = pX;
-                endRange = (int)(endRange + 0.07 * endRange);
+                endRange = (int)Math.Ceiling(endRange + 0.07 * endRange);
 
-                if (endRange > _listChartPoints.Count - 1)
+                if (endRange > _listChartPoints.Count)
                 {
-                    endRange = (int)(endRange - 0.07 * endRange);
+                    endRange = _listChartPoints.Count;
                 }
 
-                if (startRange > endRange)
+                if (startRange >= endRange)
                 {
                     startRange = (int)(_listChartPoints.Count - 0.07 * _listChartPoints.Count);
 
                 }
-                if (startRange < 1)
+                if (startRange < 0)
                 {
-                    startRange = 1;
+                    startRange = 0;
                 }
 
 
@@ -520,7 +521,7 @@ namespace JSFFileViewer
 
             #endregion
 
-            for (int nRangeIdx = startRange; nRangeIdx < endRange-1; nRangeIdx++)
+            for (int nRangeIdx = startRange; nRangeIdx < endRange; nRangeIdx++)
 
             {
                 int nx = (int)(xMult * (_listChartPoints[nRangeIdx].Point.X - XMin)) + (int)YAXIS_WIDTH;
@@ -576,7 +577,7 @@ namespace JSFFileViewer
             float x0 = YAXIS_WIDTH;
             float y0 = 0;
 
-            for (y0 = 0; y0 < ydim - 3; y0 += 3)
+            for (y0 = 0; y0 < ydim - 3 && x0 < xdim; y0 += 3)
             {
                 var indx = 4 * ((int)x0 + (int)y0 * nChartImageWidth);
                 _tmpBuffer[indx] = 0;
@@ -597,7 +598,7 @@ namespace JSFFileViewer
             }
 
             y0 = 0;
-            while (y0 < ydim - 1)
+            while (y0 < ydim - 1 && yMult > 0)
             {
                 x0 = YAXIS_WIDTH;
                 for (x0 = YAXIS_WIDTH; x0 < xdim - 1 - 3; x0 += 3)
