@@ -395,7 +395,7 @@ namespace JSFFileViewer
         private void AddErrRecord(string aErrMessage)
         {
             var messageFormat = "Error: ";
-            errorLogger.AddLogMessage(string.Format(messageFormat + aErrMessage));
+            errorLogger.AddLogMessage(messageFormat + aErrMessage);
         }
 
         public enum Situations
