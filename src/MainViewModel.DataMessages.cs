@@ -304,8 +304,8 @@ namespace JSFFileViewer
       switch (positionType)
       {
         case 1:
-          calStbr.AppendLine("Position X : " + (posX / 1000).ToString() + " m");
-          calStbr.AppendLine("Position Y : " + (posY / 1000).ToString() + " m");
+          calStbr.AppendLine("Position X : " + (posX / 1000.0).ToString() + " m");
+          calStbr.AppendLine("Position Y : " + (posY / 1000.0).ToString() + " m");
           break;
         case 2:
           Action<string, int> appendDegreesMinutes = (name, nav) =>
@@ -325,8 +325,8 @@ namespace JSFFileViewer
           appendDegreesMinutes("Latitude", posY);
           break;
         case 3:
-          calStbr.AppendLine("Position X : " + (posX / 10).ToString() + " m");
-          calStbr.AppendLine("Position Y : " + (posY / 10).ToString() + " m");
+          calStbr.AppendLine("Position X : " + (posX / 10.0).ToString() + " m");
+          calStbr.AppendLine("Position Y : " + (posY / 10.0).ToString() + " m");
           break;
         default:
           calStbr.AppendLine("GroupCoordX : " + posX.ToString());
@@ -356,12 +356,12 @@ namespace JSFFileViewer
         if (IDcode <= 30)
         {
           stbr.AppendLine("IDcode: " + code);
-          offset += 2;
         }
         else if (IDcode > 30)
         {
           stbr.AppendLine("Incorrect Situtation Id code " + IDcode.ToString() + spaceLine);
         }
+        offset += 2;
 
         byte QNumBytes = aData[offset];
         CurrOffset = CurrOffset + QNumBytes - 1;

@@ -23,7 +23,7 @@ namespace JSFFileViewer.Tests
             BitConverter.GetBytes(1600000000).CopyTo(sonar, 0);
             BitConverter.GetBytes((ushort)0x0009).CopyTo(sonar, 30);
             BitConverter.GetBytes((short)150).CopyTo(sonar, 36);
-            BitConverter.GetBytes(12000).CopyTo(sonar, 80);
+            BitConverter.GetBytes(12345).CopyTo(sonar, 80);
             BitConverter.GetBytes(-3000).CopyTo(sonar, 84);
             BitConverter.GetBytes((short)1).CopyTo(sonar, 88);
             BitConverter.GetBytes((ushort)4).CopyTo(sonar, 114);
@@ -35,7 +35,7 @@ namespace JSFFileViewer.Tests
 
             Assert.Contains("SONAR_MESSAGE_DATA", details);
             Assert.Contains("Date-Time: 2020/09/13 12:26:40.456", details);
-            Assert.Contains("Position X : 12 m", details);
+            Assert.Contains("Position X : 12.345 m", details);
             Assert.Contains("Position Y : -3 m", details);
             Assert.Contains("Nominal slant range  : 0.06 m", details);
             Assert.Contains("ValidityFlags : 0x9\n\tLat Lon or XY valid\n\tHeading Valid\n", details);
@@ -89,6 +89,19 @@ namespace JSFFileViewer.Tests
             Assert.Contains("\tHeading : 45 degrees", details);
             Assert.DoesNotContain("Acceleration in Y", details);
             Assert.DoesNotContain("\tYaw :", details);
+        }
+
+        [Fact]
+        public void SituationList_ReadsTheRecordBehindOneWithAnUnknownIdCode()
+        {
+            // count, then records of id, byte count, source (, derivation flag, data format code, value)
+            byte[] records = new byte[] { 2, 0, 0, 0, 40, 0, 4, 0, 7, 0, 12, 2, 0, 0, 2, 0 }.Concat(BitConverter.GetBytes(12.5f)).ToArray();
+            var vm = JsfFile.Load(JsfFile.Write(JsfFile.Message(2092, 0, 0, _devData, records)));
+
+            string details = JsfFile.Select(vm, 0);
+
+            Assert.Contains("Incorrect Situtation Id code 40", details);
+            Assert.Contains("IDcode: Heading\nBytes: 12\nDerivation Source: 2\nDerivation Flag: 0\nData Format Code: 2\nFloat: 12.5\n", details);
         }
 
         [Fact]
