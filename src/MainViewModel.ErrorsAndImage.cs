@@ -282,7 +282,7 @@ namespace JSFFileViewer
             byte[] bufferPixel = new byte[width * height * 4];
             List<int> sampleNumbers = new List<int>();
             int lastX = -1;
-            double high = 0;
+            double high = double.MinValue;
             double low = double.MaxValue;
             for (int i = 0; i < samples.Length; i++)
             {
@@ -290,14 +290,14 @@ namespace JSFFileViewer
                 if (lastX != x)
                 {
                     sampleNumbers.Add(i);
-                    if (samples[i] > high)
-                    {
-                        high = samples[i];
-                    }
-                    if (samples[i] < low)
-                    {
-                        low = samples[i];
-                    }
+                }
+                if (samples[i] > high)
+                {
+                    high = samples[i];
+                }
+                if (samples[i] < low)
+                {
+                    low = samples[i];
                 }
                 lastX = x;
 
@@ -369,7 +369,7 @@ namespace JSFFileViewer
         {
             int totalTextNumbers = (int)Math.Round((YHeight / txtSize.Height));
             int maxYLegendNumbers = totalTextNumbers / 3;
-            double ratio = (int)Math.Round(((high - low) / maxYLegendNumbers));
+            double ratio = maxYLegendNumbers == 0 ? 0 : (high - low) / maxYLegendNumbers;
             StringBuilder sb = new StringBuilder();
             double currentHigh = high;
             for (int i = 0; i < totalTextNumbers; i++)
