@@ -282,22 +282,12 @@ namespace JSFFileViewer
             byte[] bufferPixel = new byte[width * height * 4];
             List<int> sampleNumbers = new List<int>();
             int lastX = -1;
-            double high = double.MinValue;
-            double low = double.MaxValue;
             for (int i = 0; i < samples.Length; i++)
             {
                 int x = (int)(samplesPerPixel * i);
                 if (lastX != x)
                 {
                     sampleNumbers.Add(i);
-                }
-                if (samples[i] > high)
-                {
-                    high = samples[i];
-                }
-                if (samples[i] < low)
-                {
-                    low = samples[i];
                 }
                 lastX = x;
 
@@ -315,7 +305,7 @@ namespace JSFFileViewer
             Size dotSize = new Size(dotText.Width, dotText.Height);
             Size numberSize = new Size(ftBoldNumber.Width, dotText.Height);
                 
-            AddYLegend(high, low, numberSize);
+            AddYLegend(sampleMax, sampleMin, numberSize);
             AddXLegend(dotSize, numberSize, sampleNumbers);
 
             _bitmapGraphicalMessageData.WritePixels(new Int32Rect(0, 0, width, height), bufferPixel, width * 4, 0, 0);
